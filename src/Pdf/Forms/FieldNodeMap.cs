@@ -3,9 +3,6 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Collections.Generic;
 
-using TalvoDor.BraviRen.PdfToolbox.Text;
-using TalvoDor.BraviRen.PdfToolbox.Imaging;
-using TalvoDor.BraviRen.PdfToolbox.Rendering;
 using TalvoDor.BraviRen.PdfToolbox.Internal;
 
 namespace TalvoDor.BraviRen.PdfToolbox.Pdf.Forms

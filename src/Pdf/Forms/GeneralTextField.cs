@@ -1,9 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 
-using TalvoDor.BraviRen.PdfToolbox.Text;
-using TalvoDor.BraviRen.PdfToolbox.Imaging;
-using TalvoDor.BraviRen.PdfToolbox.Rendering;
 using TalvoDor.BraviRen.PdfToolbox.Internal;
 
 namespace TalvoDor.BraviRen.PdfToolbox.Pdf.Forms

@@ -1,8 +1,5 @@
 using System;
 
-using TalvoDor.BraviRen.PdfToolbox.Text;
-using TalvoDor.BraviRen.PdfToolbox.Imaging;
-using TalvoDor.BraviRen.PdfToolbox.Rendering;
 using TalvoDor.BraviRen.PdfToolbox.Internal;
 
 namespace TalvoDor.BraviRen.PdfToolbox.Pdf.Forms

@@ -2,8 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using TalvoDor.BraviRen.PdfToolbox.Geometry.Real;
 using TalvoDor.BraviRen.PdfToolbox.Internal;
-using TalvoDor.BraviRen.PdfToolbox.Pdf.Fonts;
-using TalvoDor.BraviRen.PdfToolbox.Text;
 
 namespace TalvoDor.BraviRen.PdfToolbox.Pdf.Content
 {
