@@ -300,6 +300,28 @@ void checkOpen(const DocPtr& doc)
 		fail(IllegalState, "The document has been closed.");
 }
 
+std::string addResource(ContentGeneratorObject& generator, const std::string& category, QPDFObjectHandle value)
+{
+	QPDFObjectHandle owner = generator.owner;
+	QPDFObjectHandle holder = owner.isStream() ? owner.getDict() : owner;
+	if (!holder.getKey("/Resources").isDictionary())
+		holder.replaceKey("/Resources", QPDFObjectHandle::newDictionary());
+	QPDFObjectHandle resources = holder.getKey("/Resources");
+	if (!resources.getKey(category).isDictionary())
+		resources.replaceKey(category, QPDFObjectHandle::newDictionary());
+	QPDFObjectHandle entries = resources.getKey(category);
+	for (auto& entry : entries.ditems())
+		if (entry.second.isSameObjectAs(value) || (!value.isIndirect() && entry.second.unparse() == value.unparse()))
+			return entry.first;
+	std::string prefix = category == "/Font" ? "/F" : category == "/XObject" ? "/X" : category == "/ExtGState" ? "/GS" : "/R";
+	std::string name;
+	for (int i = 1; entries.hasKey(name = prefix + std::to_string(i)); ++i)
+	{
+	}
+	entries.replaceKey(name, value);
+	return name.substr(1);
+}
+
 void checkSameDocument(const DocPtr& doc, const DocPtr& other, const char* what)
 {
 	checkOpen(other);

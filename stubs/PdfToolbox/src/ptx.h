@@ -282,4 +282,18 @@ struct ContentObject : Object
 	ContentObject(DocPtr d, QPDFObjectHandle o) : doc(std::move(d)), owner(std::move(o)) {}
 	bool isPage() const { return owner.isDictionary() && !owner.isStream(); }
 };
+
+// A content generator: the operators it has written so far go into a new content stream of the
+// owner (a page, prepended or appended, or a group's form XObject) when it is closed.
+struct ContentGeneratorObject : Object
+{
+	DocPtr doc;
+	mutable QPDFObjectHandle owner;
+	bool prepend = false;
+	std::string operators;
+	bool closed = false;
+};
+// Puts value into the owner's /Resources under category ("/XObject", "/Font", "/ExtGState",
+// "/ColorSpace", "/Shading", "/Pattern") and returns its name there (reusing the name the value has).
+std::string addResource(ContentGeneratorObject& generator, const std::string& category, QPDFObjectHandle value);
 } // namespace ptx
