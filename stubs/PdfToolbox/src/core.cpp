@@ -312,7 +312,7 @@ std::string addResource(ContentGeneratorObject& generator, const std::string& ca
 	QPDFObjectHandle entries = resources.getKey(category);
 	for (auto& entry : entries.ditems())
 		if (entry.second.isSameObjectAs(value) || (!value.isIndirect() && entry.second.unparse() == value.unparse()))
-			return entry.first;
+			return entry.first.substr(1);
 	std::string prefix = category == "/Font" ? "/F" : category == "/XObject" ? "/X" : category == "/ExtGState" ? "/GS" : "/R";
 	std::string name;
 	for (int i = 1; entries.hasKey(name = prefix + std::to_string(i)); ++i)

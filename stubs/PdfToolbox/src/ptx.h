@@ -294,6 +294,7 @@ struct ContentGeneratorObject : Object
 	bool closed = false;
 };
 // Puts value into the owner's /Resources under category ("/XObject", "/Font", "/ExtGState",
-// "/ColorSpace", "/Shading", "/Pattern") and returns its name there (reusing the name the value has).
+// "/ColorSpace", "/Shading", "/Pattern") and returns its name there without the slash (reusing the
+// name the value already has).
 std::string addResource(ContentGeneratorObject& generator, const std::string& category, QPDFObjectHandle value);
 } // namespace ptx
