@@ -320,9 +320,9 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 				Assert.Equal(ErrorCode.IllegalArgument, Refused(() => PolyLineAnnotation.Create(doc, PathThrough((1, 1)), stroke)).ErrorCode);
 				Assert.Equal(ErrorCode.IllegalArgument, Refused(() => InkAnnotation.Create(doc, new Path(), stroke)).ErrorCode);
 				Assert.Equal(ErrorCode.IllegalArgument, Refused(() => Highlight.CreateFromQuadrilaterals(doc, new QuadrilateralList(), Rgb(doc, 1, 1, 0))).ErrorCode);
-				Paint separation = Paint.Create(doc, ColorSpace.CreateProcessColorSpace(doc, ProcessColorSpaceType.Gray), new[] { 0.5 }, null);
+				Paint foreign = Paint.Create(doc, ColorSpace.CreateProcessColorSpace(doc, ProcessColorSpaceType.Gray), new[] { 0.5 }, null);
 				TestPdf.Create(other =>
-					Assert.Equal(ErrorCode.IllegalArgument, Refused(() => FreeText.Create(other, box, "x", separation)).ErrorCode));
+					Assert.Equal(ErrorCode.IllegalArgument, Refused(() => FreeText.Create(other, box, "x", foreign)).ErrorCode));
 
 				AnnotationList list = NewPage(doc).Annotations;
 				LineAnnotation line = LineAnnotation.Create(doc, default, new Point { X = 5, Y = 5 }, stroke);
