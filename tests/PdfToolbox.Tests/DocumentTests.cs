@@ -1,10 +1,12 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Text;
 using TalvoDor.BraviRen.PdfToolbox.Geometry.Real;
 using TalvoDor.BraviRen.PdfToolbox.Internal;
 using TalvoDor.BraviRen.PdfToolbox.Pdf;
 using Xunit;
+using Size = TalvoDor.BraviRen.PdfToolbox.Geometry.Real.Size;
 
 namespace TalvoDor.BraviRen.PdfToolbox.Tests
 {
@@ -66,6 +68,92 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 			{
 				var e = Assert.Throws<PdfToolboxException>(() => doc.Pages[1]);
 				Assert.Equal(ErrorCode.ItemNotFound, e.ErrorCode);
+			}
+		}
+
+		[Fact]
+		public void ConformanceSetsTheVersionAndPdfALevelAndEncryptionKeepsItsSettings()
+		{
+			var encryption = new Encryption("u", "o", Permission.Print);
+			encryption.UserPassword = "user";
+			encryption.Permissions = Permission.All;
+			Assert.Equal("user", encryption.UserPassword);
+			Assert.Equal("o", encryption.OwnerPassword);
+			byte[] encrypted = TestPdf.Create(doc => doc.Pages.Add(Page.Create(doc, new Size { Width = 10, Height = 10 })),
+				Conformance.Pdf16, encryption);
+			byte[] pdfa = TestPdf.Create(doc => doc.Pages.Add(Page.Create(doc, new Size { Width = 10, Height = 10 })), Conformance.PdfA2B);
+
+			using (Document doc = TestPdf.Open(encrypted, "user"))
+			{
+				Assert.Equal(Conformance.Pdf16, doc.Conformance);
+				Assert.Equal(Permission.All, doc.Permissions);
+			}
+			using (Document doc = TestPdf.Open(pdfa))
+			{
+				Assert.Equal(Conformance.PdfA2B, doc.Conformance);
+				Assert.Null(doc.Permissions);
+				Assert.Contains("<pdfaid:part>2</pdfaid:part>", new StreamReader(doc.Metadata.Xmp).ReadToEnd());
+			}
+			Assert.StartsWith("%PDF-1.7", Encoding.ASCII.GetString(pdfa, 0, 8));
+		}
+
+		[Fact]
+		public void CreateRejectsInvalidConformanceAndEncryptedPdfA()
+		{
+			var e = Assert.Throws<PdfToolboxException>(() => Document.Create(new MemoryStream(), (Conformance)0x1800, null));
+			Assert.Equal(ErrorCode.IllegalArgument, e.ErrorCode);
+			e = Assert.Throws<PdfToolboxException>(() => Document.Create(new MemoryStream(), Conformance.PdfA1B, new Encryption("u", "o", Permission.All)));
+			Assert.Equal(ErrorCode.Conformance, e.ErrorCode);
+		}
+
+		[Fact]
+		public void FdfTakesTheMarkupAnnotationsAndOpenWithFdfPutsThemBack()
+		{
+			var pdf = new MemoryStream();
+			var fdf = new MemoryStream();
+			using (Document source = Document.Open(File.OpenRead(TestPdf.DataPath("doc_source.pdf")), null))
+			using (Document doc = Document.CreateWithFdf(pdf, fdf, null, null))
+				doc.Pages.AddRange(PageList.Copy(doc, source.Pages.GetRange(0, 1), null));
+
+			Assert.StartsWith("%FDF-1.2", Encoding.ASCII.GetString(fdf.ToArray(), 0, 8));
+			Assert.Contains("/Square", Qpdf.Text(fdf.ToArray()));
+			Assert.DoesNotContain("/Square", Qpdf.Text(pdf.ToArray()));
+			Assert.Contains("/Widget", Qpdf.Text(pdf.ToArray()));
+
+			byte[] merged = TestPdf.Create(target =>
+			{
+				using (Document doc = Document.OpenWithFdf(new MemoryStream(pdf.ToArray()), new MemoryStream(fdf.ToArray()), null))
+					target.Pages.Add(Page.Copy(target, doc.Pages[0], null));
+			});
+			Assert.Contains("/Square", Qpdf.Text(merged));
+		}
+	}
+
+	/// <summary>Shows a written PDF the way qpdf sees it.</summary>
+	internal static class Qpdf
+	{
+		/// <summary>The file in qpdf's QDF form: uncompressed, one object after the other.</summary>
+		public static string Text(byte[] pdf)
+		{
+			string path = Path.GetTempFileName();
+			File.WriteAllBytes(path, pdf);
+			try
+			{
+				var start = new ProcessStartInfo("qpdf", $"--qdf --object-streams=disable --no-original-object-ids --decrypt \"{path}\" -")
+				{
+					RedirectStandardOutput = true,
+					RedirectStandardError = true,
+				};
+				using (Process qpdf = Process.Start(start))
+				{
+					string text = qpdf.StandardOutput.ReadToEnd();
+					qpdf.WaitForExit();
+					return text;
+				}
+			}
+			finally
+			{
+				File.Delete(path);
 			}
 		}
 	}
