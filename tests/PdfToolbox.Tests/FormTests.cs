@@ -37,7 +37,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 				int row = 0;
 				foreach (var entry in fill(doc))
 				{
-					if (!(entry.Value is RadioButtonGroup))
+					if (!(entry.Value is RadioButtonGroup) && entry.Value.Widgets.Count == 0)
 						entry.Value.AddNewWidget(Below(row++));
 					foreach (Widget widget in entry.Value.Widgets)
 						page.Widgets.Add(widget);
@@ -169,8 +169,9 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 				text.MaxLength = 20;
 				text.Multiline = text.DoNotSpellCheck = text.DoNotScroll = true;
 				var secret = GeneralTextField.Create(doc);
-				secret.Password = true;
+				secret.AddNewWidget(Box);
 				secret.Text = "hidden";
+				secret.Password = true;
 				var check = CheckBox.Create(doc);
 				check.Checked = true;
 				var radio = RadioButtonGroup.Create(doc);

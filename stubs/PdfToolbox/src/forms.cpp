@@ -66,15 +66,6 @@ int32_t hasFlag(void* handle, int flag)
 	return guard<int32_t>(0, [&]() -> int32_t { return (flagsOf(nodeOf(handle).oh) & flag) != 0; });
 }
 
-int32_t setFlag(void* handle, int flag, int32_t on)
-{
-	return guard<int32_t>(0, [&]() -> int32_t {
-		QPDFObjectHandle node = nodeOf(handle).oh;
-		int flags = flagsOf(node);
-		node.replaceKey("/Ff", QPDFObjectHandle::newInteger(on ? flags | flag : flags & ~flag));
-		return 1;
-	});
-}
 
 std::vector<QPDFObjectHandle> kidsOf(QPDFObjectHandle node)
 {
@@ -167,19 +158,33 @@ void* createField(void* document, const std::string& dictionary)
 	});
 }
 
-// Regenerates the appearances of a text or choice field's widgets through qpdf (a password is not shown).
+// Regenerates the appearances of a text or choice field's widgets through qpdf; a password gets none.
 void refreshAppearances(Doc& doc, QPDFObjectHandle field)
 {
 	std::string ft = fieldType(field);
-	if ((ft != "/Tx" && ft != "/Ch") || (flagsOf(field) & FfPassword))
+	if (ft != "/Tx" && ft != "/Ch")
 		return;
 	acroForm(doc);
 	for (auto& widget : widgetsOf(field))
 	{
 		widget.removeKey("/AP");
 		QPDFAnnotationObjectHelper annotation(widget);
-		QPDFFormFieldObjectHelper(widget).generateAppearance(annotation);
+		if (!(flagsOf(field) & FfPassword))
+			QPDFFormFieldObjectHelper(widget).generateAppearance(annotation);
 	}
+}
+
+// Sets or clears a field flag; a text field's appearance follows its multiline and password flags.
+int32_t setFlag(void* handle, int flag, int32_t on)
+{
+	return guard<int32_t>(0, [&]() -> int32_t {
+		PdfObject& node = nodeOf(handle);
+		int flags = flagsOf(node.oh);
+		node.oh.replaceKey("/Ff", QPDFObjectHandle::newInteger(on ? flags | flag : flags & ~flag));
+		if (flag & (FfMultiline | FfPassword))
+			refreshAppearances(*node.doc, node.oh);
+		return 1;
+	});
 }
 
 size_t getText(void* handle, const char* key, char16_t* buffer, size_t size)
@@ -219,7 +224,7 @@ struct FieldMapObject : Object
 		}
 		if (create)
 			return acroForm(*doc).getKey("/Fields");
-		return doc->q().getRoot().getKey("/AcroForm").getKey("/Fields");
+		return doc->q().getRoot().getKeyIfDict("/AcroForm").getKeyIfDict("/Fields");
 	}
 	std::vector<QPDFObjectHandle> nodes() const
 	{

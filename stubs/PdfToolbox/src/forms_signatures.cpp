@@ -39,7 +39,7 @@ void collect(QPDFObjectHandle node, std::string type, std::vector<QPDFObjectHand
 std::vector<QPDFObjectHandle> signatureFields(QPDF& q)
 {
 	std::vector<QPDFObjectHandle> fields;
-	QPDFObjectHandle top = q.getRoot().getKey("/AcroForm").getKey("/Fields");
+	QPDFObjectHandle top = q.getRoot().getKeyIfDict("/AcroForm").getKeyIfDict("/Fields");
 	if (top.isArray())
 		for (auto& field : top.aitems())
 			collect(field, "", fields, 0);
