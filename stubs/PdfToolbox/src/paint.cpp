@@ -1,5 +1,8 @@
-// Stand-in for the native PdfToolbox library: colour spaces, paints, transparency, fills, strokes and paths.
-#include "ptx.h"
+// Stand-in for the native PdfToolbox library: colour spaces (process, ICC-based, copies, the output intent),
+// paints, transparency, fills, strokes and paths.
+#include "content_shared.h"
+
+#include <cctype>
 
 using namespace ptx;
 
@@ -8,16 +11,40 @@ namespace ptx
 bool ColorSpaceObject::equals(const Object* other) const
 {
 	auto o = dynamic_cast<const ColorSpaceObject*>(other);
-	if (!o || o->doc != doc)
-		return false;
-	if (cs.isName() && o->cs.isName())
-		return cs.getName() == o->cs.getName();
-	return cs.isSameObjectAs(o->cs);
+	return o && o->doc == doc && o->cs.unparseResolved() == cs.unparseResolved();
 }
 
+// Two colour spaces are the same when they are written the same (names, or arrays naming the same objects).
 size_t ColorSpaceObject::hash() const
 {
-	return std::hash<const void*>()(doc.get()) ^ (cs.isName() ? std::hash<std::string>()(cs.getName()) : size_t(cs.getObjectID()));
+	return std::hash<const void*>()(doc.get()) ^ std::hash<std::string>()(cs.unparseResolved());
+}
+
+QPDFObjectHandle copyFrom(const DocPtr& target, const DocPtr& source, QPDFObjectHandle object)
+{
+	if (target == source)
+		return object;
+	if (object.isIndirect())
+	{
+		// QPDF reads copied stream data lazily: the source is kept until the target is written.
+		target->beforeWrite.push_back([source](Doc&) {});
+		return target->q().copyForeignObject(object);
+	}
+	if (object.isArray())
+	{
+		QPDFObjectHandle a = QPDFObjectHandle::newArray();
+		for (auto& item : object.aitems())
+			a.appendItem(copyFrom(target, source, item));
+		return a;
+	}
+	if (object.isDictionary())
+	{
+		QPDFObjectHandle d = QPDFObjectHandle::newDictionary();
+		for (auto& entry : object.ditems())
+			d.replaceKey(entry.first, copyFrom(target, source, entry.second));
+		return d;
+	}
+	return object.shallowCopy();
 }
 
 int colorSpaceComponents(QPDFObjectHandle cs)
@@ -130,7 +157,7 @@ struct PathGeneratorObject : Object
 	std::shared_ptr<PathData> data;
 };
 
-PathGeneratorObject& generatorOf(void* handle)
+PathGeneratorObject& pathGeneratorOf(void* handle)
 {
 	PathGeneratorObject& g = get<PathGeneratorObject>(handle, "path generator");
 	if (!g.data)
@@ -159,6 +186,105 @@ PTX_API int32_t PtxPdfContent_ColorSpace_GetComponentCount(void* handle)
 PTX_API int32_t PtxPdfContent_ColorSpace_GetType(void* handle)
 {
 	return guard<int32_t>(-1, [&]() -> int32_t { return colorSpaceType(get<ColorSpaceObject>(handle).cs); });
+}
+
+PTX_API void* PtxPdfContent_ColorSpace_Copy(void* document, void* colorSpace)
+{
+	return guard<void*>(nullptr, [&]() -> void* {
+		DocPtr doc = docOf(document);
+		ColorSpaceObject& cs = get<ColorSpaceObject>(colorSpace, "colour space");
+		checkOpen(cs.doc);
+		return new ColorSpaceObject(doc, copyFrom(doc, cs.doc, cs.cs));
+	});
+}
+
+// ---- IccBasedColorSpace and the document's output intent
+
+namespace
+{
+ColorSpaceObject& iccOf(void* handle)
+{
+	ColorSpaceObject& cs = get<ColorSpaceObject>(handle, "colour space");
+	checkOpen(cs.doc);
+	if (colorSpaceType(cs.cs) != 7)
+		fail(IllegalArgument, "The colour space is not ICC-based.");
+	return cs;
+}
+
+QPDFObjectHandle iccColorSpace(QPDFObjectHandle profile)
+{
+	QPDFObjectHandle cs = QPDFObjectHandle::newArray();
+	cs.appendItem(QPDFObjectHandle::newName("/ICCBased"));
+	cs.appendItem(profile);
+	return cs;
+}
+} // namespace
+
+// The number of components comes from the profile header's colour space signature.
+PTX_API void* PtxPdfContent_IccBasedColorSpace_Create(void* document, const StreamDescriptor* profile)
+{
+	return guard<void*>(nullptr, [&]() -> void* {
+		DocPtr doc = docOf(document);
+		std::string data = readAll(profile);
+		if (data.size() < 128 || data.compare(36, 4, "acsp") != 0)
+			fail(IllegalArgument, "The stream is not an ICC profile.");
+		std::string space = data.substr(16, 4);
+		int n = space == "GRAY" ? 1 : space == "RGB " || space == "Lab " || space == "XYZ " ? 3 : space == "CMYK" ? 4 : 0;
+		if (space.compare(1, 3, "CLR") == 0 && std::isxdigit(static_cast<unsigned char>(space[0])))
+			n = std::stoi(space.substr(0, 1), nullptr, 16);
+		if (n < 1)
+			fail(IllegalArgument, "The ICC profile's colour space '" + space + "' is not supported.");
+		QPDFObjectHandle stream = QPDFObjectHandle::newStream(&doc->q(), data);
+		stream.getDict().replaceKey("/N", QPDFObjectHandle::newInteger(n));
+		if (n == 1 || n == 4 || space == "RGB ")
+			stream.getDict().replaceKey("/Alternate", deviceColorSpace(size_t(n)));
+		return new ColorSpaceObject(doc, iccColorSpace(stream));
+	});
+}
+
+PTX_API void* PtxPdfContent_IccBasedColorSpace_Copy(void* document, void* colorSpace)
+{
+	return guard<void*>(nullptr, [&]() -> void* {
+		DocPtr doc = docOf(document);
+		ColorSpaceObject& cs = iccOf(colorSpace);
+		return new ColorSpaceObject(doc, copyFrom(doc, cs.doc, cs.cs));
+	});
+}
+
+PTX_API void* PtxPdf_Document_GetOutputIntent(void* document)
+{
+	return guard<void*>(nullptr, [&]() -> void* {
+		DocPtr doc = docOf(document);
+		QPDFObjectHandle intents = doc->q().getRoot().getKey("/OutputIntents");
+		for (auto& intent : intents.isArray() ? intents.getArrayAsVector() : std::vector<QPDFObjectHandle>())
+			if (intent.isDictionary() && intent.getKey("/DestOutputProfile").isStream())
+				return new ColorSpaceObject(doc, iccColorSpace(intent.getKey("/DestOutputProfile")));
+		return nullptr;
+	});
+}
+
+PTX_API int32_t PtxPdf_Document_SetOutputIntent(void* document, void* colorSpace)
+{
+	return guard<int32_t>(0, [&]() -> int32_t {
+		DocPtr doc = docOf(document);
+		QPDFObjectHandle root = doc->q().getRoot();
+		if (!colorSpace)
+		{
+			root.removeKey("/OutputIntents");
+			return 1;
+		}
+		ColorSpaceObject& cs = iccOf(colorSpace);
+		checkSameDocument(doc, cs.doc, "output intent");
+		QPDFObjectHandle intent = QPDFObjectHandle::newDictionary();
+		intent.replaceKey("/Type", QPDFObjectHandle::newName("/OutputIntent"));
+		intent.replaceKey("/S", QPDFObjectHandle::newName("/GTS_PDFA1"));
+		intent.replaceKey("/OutputConditionIdentifier", QPDFObjectHandle::newString("Custom"));
+		intent.replaceKey("/DestOutputProfile", cs.cs.getArrayItem(1));
+		QPDFObjectHandle intents = QPDFObjectHandle::newArray();
+		intents.appendItem(doc->q().makeIndirectObject(intent));
+		root.replaceKey("/OutputIntents", intents);
+		return 1;
+	});
 }
 
 // ---- Paint
@@ -359,7 +485,7 @@ PTX_API void* PtxPdfContent_PathGenerator_New(void* path)
 PTX_API int32_t PtxPdfContent_PathGenerator_MoveTo(void* handle, const Point* target)
 {
 	return guard<int32_t>(0, [&]() -> int32_t {
-		generatorOf(handle).data->subpaths.push_back(Subpath{{*target}, false});
+		pathGeneratorOf(handle).data->subpaths.push_back(Subpath{{*target}, false});
 		return 1;
 	});
 }
@@ -367,7 +493,7 @@ PTX_API int32_t PtxPdfContent_PathGenerator_MoveTo(void* handle, const Point* ta
 PTX_API int32_t PtxPdfContent_PathGenerator_LineTo(void* handle, const Point* target)
 {
 	return guard<int32_t>(0, [&]() -> int32_t {
-		auto& subpaths = generatorOf(handle).data->subpaths;
+		auto& subpaths = pathGeneratorOf(handle).data->subpaths;
 		if (subpaths.empty() || subpaths.back().closed)
 			fail(IllegalState, "LineTo needs a current point: call MoveTo first.");
 		subpaths.back().points.push_back(*target);
@@ -378,7 +504,7 @@ PTX_API int32_t PtxPdfContent_PathGenerator_LineTo(void* handle, const Point* ta
 PTX_API int32_t PtxPdfContent_PathGenerator_CloseSubpath(void* handle)
 {
 	return guard<int32_t>(0, [&]() -> int32_t {
-		auto& subpaths = generatorOf(handle).data->subpaths;
+		auto& subpaths = pathGeneratorOf(handle).data->subpaths;
 		if (subpaths.empty() || subpaths.back().closed)
 			fail(IllegalState, "There is no open subpath to close.");
 		subpaths.back().closed = true;
