@@ -123,7 +123,7 @@ void writeGlyphs(Doc& doc, FontData& f)
 	for (auto& entry : f.used)
 	{
 		widths.appendItem(QPDFObjectHandle::newInteger(entry.first));
-		widths.appendItem(QPDFObjectHandle::newArray({QPDFObjectHandle::newInteger(std::lround(f.advance(entry.first) * 1000))}));
+		widths.appendItem(QPDFObjectHandle::newArray({QPDFObjectHandle::newReal(f.advance(entry.first) * 1000, 3, true)}));
 		if (n++ % 100 == 0)
 			map += (n > 1 ? "endbfchar\n" : "") + std::to_string(std::min<size_t>(100, f.used.size() - n + 1)) + " beginbfchar\n";
 		char line[40];

@@ -142,7 +142,9 @@ PTX_API int32_t PtxPdfContent_ContentGenerator_Close(void* handle)
 			return 1;
 		g->closed = true;
 		checkOpen(g->doc);
-		std::string ops = g->operators + std::string(size_t(g->depth), 'Q') + (g->depth ? "\n" : "");
+		std::string ops = g->operators;
+		for (int i = 0; i < g->depth; ++i)
+			ops += "Q\n";
 		if (ops.empty())
 			return 1;
 		QPDF& q = g->doc->q();
