@@ -168,6 +168,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 				generator.Restore();
 				generator.PaintPath(path, null, new Stroke(Paint.Create(doc, ColorSpace.CreateProcessColorSpace(doc, ProcessColorSpaceType.Gray),
 					new[] { 0.5 }, new Transparency(0.25)), 1));
+				generator.Save();
 			});
 
 			string qdf = Qdf(pdf);
@@ -175,6 +176,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 			Assert.Contains("1 0 0 rg\n0 0 1 RG\n2.5 w\n10 10 m\n110 10 l\n110 60 l\n10 60 l\nh\n20 20 m\n40 40 l\nB*\nQ\nQ\n", qdf);
 			Assert.Contains("/GS1 gs\n0.5 G\n1 w\n", qdf);
 			Assert.Contains("/CA 0.25", qdf);
+			Assert.Contains("S\nQ\nq\nQ\nendstream", qdf);
 		}
 
 		[Fact]
@@ -206,6 +208,12 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 					png = Image.Create(doc, s);
 				using (Stream s = File.OpenRead(TestPdf.DataPath("content_mask.png")))
 					mask = ImageMask.Create(doc, s);
+				using (Stream s = File.OpenRead(TestPdf.DataPath("content_mask.png")))
+				{
+					Image oneBit = Image.Create(doc, s);
+					Assert.Equal(1, oneBit.BitsPerComponent);
+					Assert.IsType<DeviceGrayColorSpace>(oneBit.ColorSpace);
+				}
 				Assert.Equal(6, jpeg.Size.Width);
 				Assert.Equal(4, jpeg.Size.Height);
 				Assert.Equal(8, jpeg.BitsPerComponent);
@@ -256,9 +264,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 				doc.Pages.Add(page);
 			});
 
-			byte[] pdf;
-			using (Document src = TestPdf.Open(source))
-				pdf = DrawPage((doc, generator) =>
+			byte[] pdf = DrawPage((doc, generator) =>
 				{
 					Group group = Group.Create(doc, new Size { Width = 100, Height = 50 });
 					using (var inner = new ContentGenerator(group.Content, false))
@@ -269,7 +275,9 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 					Assert.True(group.Isolated && group.Knockout);
 					generator.PaintGroup(group, new Rectangle { Left = 0, Bottom = 0, Right = 50, Top = 25 }, new Transparency(0.5));
 
-					Group stamp = Group.CopyFromPage(doc, src.Pages[0], null);
+					Group stamp;
+					using (Document src = TestPdf.Open(source))
+						stamp = Group.CopyFromPage(doc, src.Pages[0], null);
 					Assert.Equal(300, stamp.Size.Width);
 					generator.PaintGroup(stamp, new Rectangle { Left = 150, Bottom = 100, Right = 300, Top = 200 }, null);
 				});

@@ -10,7 +10,7 @@ namespace
 {
 struct Raster
 {
-	int width = 0, height = 0, components = 0, bits = 8;
+	int width = 0, height = 0, components = 0;
 	std::string samples; // rows padded to whole bytes
 	std::string alpha; // 8-bit, empty when opaque
 };
@@ -23,6 +23,12 @@ bool isJpeg(const std::string& data)
 bool isPng(const std::string& data)
 {
 	return data.size() > 8 && png_sig_cmp(reinterpret_cast<png_const_bytep>(data.data()), 0, 8) == 0;
+}
+
+// A PNG of 1-bit samples (gray, or a palette when palette is set), read from its IHDR chunk.
+bool isOneBitPng(const std::string& data, bool palette)
+{
+	return isPng(data) && data.size() > 25 && data[24] == 1 && (data[25] == 0 || (palette && data[25] == 3));
 }
 
 int be16(const std::string& d, size_t at)
@@ -56,7 +62,7 @@ QPDFObjectHandle jpegImage(QPDF& q, const std::string& data)
 			QPDFObjectHandle dict = image.getDict();
 			dict.replaceKey("/Height", QPDFObjectHandle::newInteger(be16(data, at + 5)));
 			dict.replaceKey("/Width", QPDFObjectHandle::newInteger(be16(data, at + 7)));
-			dict.replaceKey("/BitsPerComponent", QPDFObjectHandle::newInteger(data[at + 4]));
+			dict.replaceKey("/BitsPerComponent", QPDFObjectHandle::newInteger(static_cast<unsigned char>(data[at + 4])));
 			dict.replaceKey("/ColorSpace", deviceColorSpace(size_t(components)));
 			if (components == 4 && adobe)
 				dict.replaceKey("/Decode", QPDFObjectHandle::parse("[1 0 1 0 1 0 1 0]"));
@@ -80,7 +86,7 @@ std::string packBits(const std::string& gray, int width, int height)
 	return out;
 }
 
-// Decodes a PNG to 8-bit gray or RGB samples and 8-bit alpha; 1-bit gray PNGs stay 1-bit.
+// Decodes a PNG to 8-bit gray or RGB samples and 8-bit alpha.
 Raster decodePng(const std::string& data)
 {
 	png_image image{};
@@ -105,12 +111,6 @@ Raster decodePng(const std::string& data)
 			r.samples.append(pixels, i * channels, size_t(r.components));
 			r.alpha += pixels[i * channels + channels - 1];
 		}
-	// The IHDR chunk: bit depth at byte 24, colour type at byte 25.
-	if (data.size() > 25 && data[24] == 1 && data[25] == 0 && !alpha)
-	{
-		r.samples = packBits(r.samples, r.width, r.height);
-		r.bits = 1;
-	}
 	return r;
 }
 
@@ -169,7 +169,8 @@ PTX_API void* PtxPdfContent_Image_Create(void* document, const StreamDescriptor*
 			return image;
 		}
 		Raster r = decodePng(data);
-		QPDFObjectHandle image = imageStream(q, r.width, r.height, r.bits, r.samples);
+		bool oneBit = isOneBitPng(data, false) && r.alpha.empty();
+		QPDFObjectHandle image = imageStream(q, r.width, r.height, oneBit ? 1 : 8, oneBit ? packBits(r.samples, r.width, r.height) : r.samples);
 		image.getDict().replaceKey("/ColorSpace", deviceColorSpace(size_t(r.components)));
 		if (!r.alpha.empty())
 		{
@@ -184,10 +185,10 @@ PTX_API void* PtxPdfContent_Image_Create(void* document, const StreamDescriptor*
 PTX_API void* PtxPdfContent_ImageMask_Create(void* document, const StreamDescriptor* stream)
 {
 	return create(document, stream, [](QPDF& q, const std::string& data) {
-		Raster r = isPng(data) ? decodePng(data) : Raster();
-		if (r.bits != 1)
-			fail(IllegalArgument, "An image mask needs a 1-bit image.");
-		QPDFObjectHandle mask = imageStream(q, r.width, r.height, 1, r.samples);
+		Raster r = isOneBitPng(data, true) ? decodePng(data) : Raster();
+		if (r.samples.empty() || !r.alpha.empty())
+			fail(IllegalArgument, "An image mask needs an opaque 1-bit image.");
+		QPDFObjectHandle mask = imageStream(q, r.width, r.height, 1, packBits(r.samples, r.width, r.height));
 		mask.getDict().replaceKey("/ImageMask", QPDFObjectHandle::newBool(true));
 		return mask;
 	});
