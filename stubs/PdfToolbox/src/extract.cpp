@@ -928,7 +928,7 @@ const GlyphData& glyphOf(void* handle, Point* position)
 // A PDF object of another document, copied into target (the object itself in the same document).
 QPDFObjectHandle copyTo(Doc& target, const DocPtr& source, QPDFObjectHandle o)
 {
-	if (source.get() == &target || o.isNull())
+	if (source.get() == &target || !o.isInitialized() || o.isNull())
 		return o;
 	if (o.isIndirect())
 		return target.q().copyForeignObject(o);

@@ -1,0 +1,195 @@
+using System;
+using System.IO;
+using System.Linq;
+using TalvoDor.BraviRen.PdfToolbox.Geometry.Real;
+using TalvoDor.BraviRen.PdfToolbox.Internal;
+using TalvoDor.BraviRen.PdfToolbox.Pdf;
+using TalvoDor.BraviRen.PdfToolbox.Pdf.Content;
+using Xunit;
+
+namespace TalvoDor.BraviRen.PdfToolbox.Tests
+{
+	public class ExtractionTests
+	{
+		// extract_elements.pdf: WinAnsi Helvetica text, a ToUnicode Type0 text, a /Differences text, a stroked and a
+		// filled path, an image, an image mask under /ca 0.5, a plain form XObject, a transparency group and a shading.
+		private static Document OpenElements()
+		{
+			return Document.Open(File.OpenRead(TestPdf.DataPath("extract_elements.pdf")), null);
+		}
+
+		private static ContentElement[] Elements(Content content, UngroupingSelection ungrouping = UngroupingSelection.None)
+		{
+			return new ContentExtractor(content) { Ungrouping = ungrouping }.ToArray();
+		}
+
+		private static string Text(TextElement element)
+		{
+			return string.Concat(element.Select(g => g.Text));
+		}
+
+		private static void AssertBox(double left, double bottom, double right, double top, Rectangle box)
+		{
+			Assert.Equal(new[] { left, bottom, right, top }, new[] { box.Left, box.Bottom, box.Right, box.Top }.Select(v => Math.Round(v, 3)));
+		}
+
+		[Fact]
+		public void PageElementsComeInOrderWithTheirBoxesInPageCoordinates()
+		{
+			using (Document doc = OpenElements())
+			{
+				ContentElement[] elements = Elements(doc.Pages[0].Content);
+
+				Assert.Equal(new[] { typeof(TextElement), typeof(TextElement), typeof(TextElement), typeof(PathElement), typeof(PathElement),
+					typeof(ImageElement), typeof(ImageMaskElement), typeof(GroupElement), typeof(GroupElement), typeof(ShadingElement) },
+					elements.Select(e => e.GetType()));
+				AssertBox(20, 20, 120, 60, elements[3].BoundingBox);
+				AssertBox(200, 100, 240, 130, elements[5].BoundingBox);
+				Assert.Equal(new AffineTransform { A = 40, D = 30, E = 200, F = 100 }, elements[5].Transform);
+				AssertBox(100, 150, 200, 250, elements[7].BoundingBox);
+				AssertBox(20, 60, 80, 120, elements[9].BoundingBox);
+			}
+		}
+
+		[Fact]
+		public void GlyphsGiveTheTextThroughEncodingDifferencesAndToUnicodeAtItsPositions()
+		{
+			using (Document doc = OpenElements())
+			{
+				TextElement[] texts = Elements(doc.Pages[0].Content).OfType<TextElement>().ToArray();
+
+				Assert.Equal(new[] { "Hi €", "Жαβ", "Ä€" }, texts.Select(Text));
+				Glyph[] helvetica = texts[0].ToArray();
+				Assert.Equal(new[] { 20, 27.22, 29.44, 32.22 }, helvetica.Select(g => Math.Round(g.Position.X, 3)));
+				Assert.All(helvetica, g => Assert.Equal(250, g.Position.Y));
+				Assert.Equal(7.22, helvetica[0].Width, 3);
+				Assert.Equal(new[] { 10.0, 14, 20 }, texts[1].Select(g => Math.Round(g.Width, 3)));
+				Assert.Equal(new[] { 20.0, 36 }, texts[2].Select(g => Math.Round(g.Position.X, 3)));
+			}
+		}
+
+		[Fact]
+		public void UngroupingDecidesWhichGroupsGiveTheirInnerElements()
+		{
+			using (Document doc = OpenElements())
+			{
+				Content content = doc.Pages[0].Content;
+				Assert.Equal(UngroupingSelection.None, new ContentExtractor(content).Ungrouping);
+
+				ContentElement[] all = Elements(content, UngroupingSelection.All);
+				Assert.Empty(all.OfType<GroupElement>());
+				TextElement inner = all.OfType<TextElement>().Last();
+				Assert.Equal("In", Text(inner));
+				Assert.Equal(new AffineTransform { A = 2, D = 2, E = 100, F = 150 }, inner.Transform);
+				Assert.Equal(110, inner.First().Position.X, 3);
+
+				GroupElement kept = Assert.Single(Elements(content, UngroupingSelection.SafelyUngroupable).OfType<GroupElement>());
+				AssertBox(250, 250, 270, 270, kept.BoundingBox);
+
+				var e = Assert.Throws<PdfToolboxException>(() => new ContentExtractor(content).Ungrouping = UngroupingSelection.Unspecified);
+				Assert.Equal(ErrorCode.IllegalArgument, e.ErrorCode);
+			}
+		}
+
+		[Fact]
+		public void ImageMaskElementPaintsWithTheFillColourAndAlpha()
+		{
+			using (Document doc = OpenElements())
+			{
+				ImageMaskElement mask = Elements(doc.Pages[0].Content).OfType<ImageMaskElement>().Single();
+
+				Paint paint = mask.Paint;
+				Assert.Equal(new[] { 0.0, 1, 0 }, paint.Color);
+				Assert.Equal(0.5, paint.Transparency.Alpha);
+			}
+		}
+
+		// Needs the content area's Image, ImageMask and Group getters.
+		[Fact]
+		public void ImagesAndGroupsReadThroughTheirObjects()
+		{
+			using (Document doc = OpenElements())
+			{
+				ContentElement[] elements = Elements(doc.Pages[0].Content);
+
+				Image image = ((ImageElement)elements[5]).Image;
+				Assert.Equal(new Geometry.Integer.Size { Width = 2, Height = 2 }, image.Size);
+				Assert.Equal(8, image.BitsPerComponent);
+				Assert.Equal(3, image.ColorSpace.ComponentCount);
+				Assert.Equal(new Geometry.Integer.Size { Width = 8, Height = 1 }, ((ImageMaskElement)elements[6]).ImageMask.Size);
+				Group plain = ((GroupElement)elements[7]).Group, transparent = ((GroupElement)elements[8]).Group;
+				Assert.Equal(new Size { Width = 50, Height = 50 }, plain.Size);
+				Assert.Equal("In", Text(Elements(plain.Content).OfType<TextElement>().Single()));
+				Assert.False(plain.Isolated);
+				Assert.True(transparent.Isolated);
+				Assert.False(transparent.Knockout);
+			}
+		}
+
+		[Fact]
+		public void CopiedElementsFollowTheTransformSetOnThem()
+		{
+			using (Document source = OpenElements())
+			using (Document target = Document.Create(new MemoryStream(), null, null))
+			{
+				var text = (TextElement)ContentElement.Copy(target, Elements(source.Pages[0].Content)[0]);
+
+				text.Transform = new AffineTransform { A = 2, D = 2, E = 10, F = 0 };
+				Assert.Equal("Hi €", Text(text));
+				Assert.Equal(50, text.First().Position.X, 3);
+				Assert.Equal(500, text.First().Position.Y, 3);
+				Assert.Equal(14.44, text.First().Width, 3);
+				Assert.Equal(50, text.BoundingBox.Left, 3);
+			}
+		}
+
+		// Needs the content area's ContentGenerator.
+		[Fact]
+		public void AppendedElementsShowInAnotherDocumentWithTheirResources()
+		{
+			byte[] pdf;
+			using (Document source = OpenElements())
+				pdf = TestPdf.Create(target =>
+				{
+					Page page = Page.Create(target, new Size { Width = 300, Height = 300 });
+					using (var generator = new ContentGenerator(page.Content, false))
+					{
+						ContentElement[] elements = Elements(source.Pages[0].Content);
+						var e = Assert.Throws<PdfToolboxException>(() => generator.AppendContentElement(elements[0]));
+						Assert.Equal(ErrorCode.IllegalArgument, e.ErrorCode);
+						foreach (ContentElement element in elements)
+							generator.AppendContentElement(element is GroupElement g && g.BoundingBox.Left == 100
+								? GroupElement.CopyWithoutContent(target, g) : ContentElement.Copy(target, element));
+					}
+					target.Pages.Add(page);
+				});
+
+			using (Document doc = TestPdf.Open(pdf))
+			{
+				ContentElement[] elements = Elements(doc.Pages[0].Content);
+				Assert.Equal(10, elements.Length);
+				Assert.Equal(new[] { "Hi €", "Жαβ", "Ä€" }, elements.OfType<TextElement>().Select(Text));
+				Assert.Equal(27.22, elements.OfType<TextElement>().First().ElementAt(1).Position.X, 3);
+				AssertBox(200, 100, 240, 130, elements[5].BoundingBox);
+				Assert.Equal(new[] { 0.0, 1, 0 }, ((ImageMaskElement)elements[6]).Paint.Color);
+				Assert.Equal(9, Elements(doc.Pages[0].Content, UngroupingSelection.All).Length);
+			}
+		}
+
+		[Fact]
+		public void NullArgumentsAndClosedDocumentsAreRefused()
+		{
+			Assert.Throws<ArgumentNullException>(() => new ContentExtractor(null));
+			Document source = OpenElements();
+			ContentElement element = Elements(source.Pages[0].Content)[0];
+			using (Document target = Document.Create(new MemoryStream(), null, null))
+			{
+				Assert.Throws<ArgumentNullException>(() => ContentElement.Copy(target, null));
+				Assert.Throws<ArgumentNullException>(() => GroupElement.CopyWithoutContent(null, null));
+				source.Dispose();
+				var closed = Assert.Throws<PdfToolboxException>(() => ContentElement.Copy(target, element));
+				Assert.Equal(ErrorCode.IllegalState, closed.ErrorCode);
+			}
+		}
+	}
+}
