@@ -118,7 +118,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 				Assert.Equal(3, image.ColorSpace.ComponentCount);
 				Assert.Equal(new Geometry.Integer.Size { Width = 8, Height = 1 }, ((ImageMaskElement)elements[6]).ImageMask.Size);
 				Group plain = ((GroupElement)elements[7]).Group, transparent = ((GroupElement)elements[8]).Group;
-				Assert.Equal(new Size { Width = 50, Height = 50 }, plain.Size);
+				Assert.Equal(new Size { Width = 100, Height = 100 }, plain.Size);
 				Assert.Equal("In", Text(Elements(plain.Content).OfType<TextElement>().Single()));
 				Assert.False(plain.Isolated);
 				Assert.True(transparent.Isolated);

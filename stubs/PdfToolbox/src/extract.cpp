@@ -755,7 +755,9 @@ private:
 																 : inverse(state.ctm).transformRectangle(state.clipped ? state.clip : area);
 		ElementPtr e = add(KindShading, box);
 		e->object = shading;
-		e->ops = stateOps(*e, false, false) + e->use("/Shading", shading) + " sh";
+		// sh paints everything inside the clip: the element keeps its box as its clip.
+		e->ops = stateOps(*e, false, false) + num(box.llx) + " " + num(box.lly) + " " + num(box.urx - box.llx) + " " +
+			num(box.ury - box.lly) + " re W n " + e->use("/Shading", shading) + " sh";
 	}
 
 	void op(const std::string& op, std::vector<QPDFObjectHandle>& o)
