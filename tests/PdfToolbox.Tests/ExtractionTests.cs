@@ -23,7 +23,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 			return new ContentExtractor(content) { Ungrouping = ungrouping }.ToArray();
 		}
 
-		private static string Text(TextElement element)
+		private static string TextOf(TextElement element)
 		{
 			return string.Concat(element.Select(g => g.Text));
 		}
@@ -58,7 +58,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 			{
 				TextElement[] texts = Elements(doc.Pages[0].Content).OfType<TextElement>().ToArray();
 
-				Assert.Equal(new[] { "Hi €", "Жαβ", "Ä€" }, texts.Select(Text));
+				Assert.Equal(new[] { "Hi €", "Жαβ", "Ä€" }, texts.Select(TextOf));
 				Glyph[] helvetica = texts[0].ToArray();
 				Assert.Equal(new[] { 20, 27.22, 29.44, 32.22 }, helvetica.Select(g => Math.Round(g.Position.X, 3)));
 				Assert.All(helvetica, g => Assert.Equal(250, g.Position.Y));
@@ -79,7 +79,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 				ContentElement[] all = Elements(content, UngroupingSelection.All);
 				Assert.Empty(all.OfType<GroupElement>());
 				TextElement inner = all.OfType<TextElement>().Last();
-				Assert.Equal("In", Text(inner));
+				Assert.Equal("In", TextOf(inner));
 				Assert.Equal(new AffineTransform { A = 2, D = 2, E = 100, F = 150 }, inner.Transform);
 				Assert.Equal(110, inner.First().Position.X, 3);
 
@@ -119,7 +119,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 				Assert.Equal(new Geometry.Integer.Size { Width = 8, Height = 1 }, ((ImageMaskElement)elements[6]).ImageMask.Size);
 				Group plain = ((GroupElement)elements[7]).Group, transparent = ((GroupElement)elements[8]).Group;
 				Assert.Equal(new Size { Width = 100, Height = 100 }, plain.Size);
-				Assert.Equal("In", Text(Elements(plain.Content).OfType<TextElement>().Single()));
+				Assert.Equal("In", TextOf(Elements(plain.Content).OfType<TextElement>().Single()));
 				Assert.False(plain.Isolated);
 				Assert.True(transparent.Isolated);
 				Assert.False(transparent.Knockout);
@@ -135,7 +135,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 				var text = (TextElement)ContentElement.Copy(target, Elements(source.Pages[0].Content)[0]);
 
 				text.Transform = new AffineTransform { A = 2, D = 2, E = 10, F = 0 };
-				Assert.Equal("Hi €", Text(text));
+				Assert.Equal("Hi €", TextOf(text));
 				Assert.Equal(50, text.First().Position.X, 3);
 				Assert.Equal(500, text.First().Position.Y, 3);
 				Assert.Equal(14.44, text.First().Width, 3);
@@ -168,11 +168,40 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 			{
 				ContentElement[] elements = Elements(doc.Pages[0].Content);
 				Assert.Equal(10, elements.Length);
-				Assert.Equal(new[] { "Hi €", "Жαβ", "Ä€" }, elements.OfType<TextElement>().Select(Text));
+				Assert.Equal(new[] { "Hi €", "Жαβ", "Ä€" }, elements.OfType<TextElement>().Select(TextOf));
 				Assert.Equal(27.22, elements.OfType<TextElement>().First().ElementAt(1).Position.X, 3);
 				AssertBox(200, 100, 240, 130, elements[5].BoundingBox);
 				Assert.Equal(new[] { 0.0, 1, 0 }, ((ImageMaskElement)elements[6]).Paint.Color);
 				Assert.Equal(9, Elements(doc.Pages[0].Content, UngroupingSelection.All).Length);
+			}
+		}
+
+		// Needs the content area's Font, Text and TextGenerator.
+		[Fact]
+		public void TextWrittenByTheTextGeneratorExtractsBackWithItsWidths()
+		{
+			double width = 0;
+			byte[] pdf = TestPdf.Create(doc =>
+			{
+				Page page = Page.Create(doc, new Size { Width = 200, Height = 100 });
+				Text text = Text.Create(doc);
+				using (var generator = new TextGenerator(text, Font.CreateFromSystem(doc, "DejaVu Sans", null, true), 12, new Point { X = 10, Y = 50 }))
+				{
+					generator.Show("Grüße");
+					width = generator.GetWidth("Grüße");
+				}
+				using (var content = new ContentGenerator(page.Content, false))
+					content.PaintText(text);
+				doc.Pages.Add(page);
+			});
+
+			using (Document doc = TestPdf.Open(pdf))
+			{
+				Glyph[] glyphs = Elements(doc.Pages[0].Content).OfType<TextElement>().SelectMany(t => t).ToArray();
+				Assert.Equal("Grüße", string.Concat(glyphs.Select(g => g.Text)));
+				Assert.Equal(10, glyphs[0].Position.X, 3);
+				Assert.Equal(width, glyphs.Sum(g => g.Width), 2);
+				Assert.Equal(glyphs[0].Position.X + width - glyphs[4].Width, glyphs[4].Position.X, 2);
 			}
 		}
 

@@ -268,7 +268,8 @@ Font::Font(QPDFObjectHandle dict)
 {
 	std::string subtype = dict.getKeyIfDict("/Subtype").isName() ? dict.getKey("/Subtype").getName() : "";
 	composite = subtype == "/Type0";
-	QPDFObjectHandle descendant = composite ? dict.getKeyIfDict("/DescendantFonts").getArrayItem(0) : dict;
+	QPDFObjectHandle descendants = dict.getKeyIfDict("/DescendantFonts");
+	QPDFObjectHandle descendant = !composite ? dict : descendants.isArray() ? descendants.getArrayItem(0) : QPDFObjectHandle::newNull();
 	QPDFObjectHandle descriptor = descendant.getKeyIfDict("/FontDescriptor");
 	double scale = 0.001;
 	if (subtype == "/Type3" && dict.getKey("/FontMatrix").isMatrix())
