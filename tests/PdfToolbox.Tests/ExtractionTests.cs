@@ -12,7 +12,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 	public class ExtractionTests
 	{
 		// extract_elements.pdf: WinAnsi Helvetica text, a ToUnicode Type0 text, a /Differences text, a stroked and a
-		// filled path, an image, an image mask under /ca 0.5, a plain form XObject, a transparency group and a shading.
+		// filled path, an image, an image mask under /ca 0.5, a plain form XObject, a transparency group, a shading and an inline image.
 		private static Document OpenElements()
 		{
 			return Document.Open(File.OpenRead(TestPdf.DataPath("extract_elements.pdf")), null);
@@ -41,13 +41,14 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 				ContentElement[] elements = Elements(doc.Pages[0].Content);
 
 				Assert.Equal(new[] { typeof(TextElement), typeof(TextElement), typeof(TextElement), typeof(PathElement), typeof(PathElement),
-					typeof(ImageElement), typeof(ImageMaskElement), typeof(GroupElement), typeof(GroupElement), typeof(ShadingElement) },
+					typeof(ImageElement), typeof(ImageMaskElement), typeof(GroupElement), typeof(GroupElement), typeof(ShadingElement), typeof(ContentElement) },
 					elements.Select(e => e.GetType()));
 				AssertBox(20, 20, 120, 60, elements[3].BoundingBox);
 				AssertBox(200, 100, 240, 130, elements[5].BoundingBox);
 				Assert.Equal(new AffineTransform { A = 40, D = 30, E = 200, F = 100 }, elements[5].Transform);
 				AssertBox(100, 150, 200, 250, elements[7].BoundingBox);
 				AssertBox(20, 60, 80, 120, elements[9].BoundingBox);
+				AssertBox(270, 20, 280, 30, elements[10].BoundingBox);
 			}
 		}
 
@@ -167,12 +168,12 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 			using (Document doc = TestPdf.Open(pdf))
 			{
 				ContentElement[] elements = Elements(doc.Pages[0].Content);
-				Assert.Equal(10, elements.Length);
+				Assert.Equal(11, elements.Length);
 				Assert.Equal(new[] { "Hi €", "Жαβ", "Ä€" }, elements.OfType<TextElement>().Select(TextOf));
 				Assert.Equal(27.22, elements.OfType<TextElement>().First().ElementAt(1).Position.X, 3);
 				AssertBox(200, 100, 240, 130, elements[5].BoundingBox);
 				Assert.Equal(new[] { 0.0, 1, 0 }, ((ImageMaskElement)elements[6]).Paint.Color);
-				Assert.Equal(9, Elements(doc.Pages[0].Content, UngroupingSelection.All).Length);
+				Assert.Equal(10, Elements(doc.Pages[0].Content, UngroupingSelection.All).Length);
 			}
 		}
 
@@ -209,6 +210,8 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 		public void NullArgumentsAndClosedDocumentsAreRefused()
 		{
 			Assert.Throws<ArgumentNullException>(() => new ContentExtractor(null));
+			using (Document empty = TestPdf.Open(TestPdf.WithPages(new Size { Width = 10, Height = 10 })))
+				Assert.Empty(new ContentExtractor(empty.Pages[0].Content));
 			Document source = OpenElements();
 			ContentElement element = Elements(source.Pages[0].Content)[0];
 			using (Document target = Document.Create(new MemoryStream(), null, null))
