@@ -134,8 +134,9 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 		}
 
 		[Fact]
-		public void EmbeddedPdfLinkOpensARegisteredEmbeddedFile()
+		public void EmbeddedPdfLinkOpensARegisteredEmbeddedFileAlsoWhenCopied()
 		{
+			byte[] copied = null;
 			byte[] pdf = TestPdf.Create(doc =>
 			{
 				Page page = AddPage(doc);
@@ -145,6 +146,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 				link.NewWindow = true;
 				page.Links.Add(link);
 				page.Links.Add(EmbeddedPdfLink.CreateFromQuadrilaterals(doc, Quads(0, 0, 5, 0, 5, 5, 0, 5), file));
+				copied = TestPdf.Create(other => AddPage(other).Links.Add(Link.Copy(other, link)));
 			});
 
 			using (Document doc = TestPdf.Open(pdf))
@@ -153,17 +155,22 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 				Assert.True(((EmbeddedPdfLink)links[0]).NewWindow);
 				Assert.Null(Assert.IsType<EmbeddedPdfLink>(links[1]).NewWindow);
 			}
-			List<JsonElement> objects = QpdfObjects(pdf);
-			foreach (JsonElement action in Links(objects).Select(l => l.GetProperty("/A")))
+			using (Document doc = TestPdf.Open(copied))
+				Assert.True(((EmbeddedPdfLink)doc.Pages[0].Links[0]).NewWindow);
+			foreach (byte[] written in new[] { pdf, copied })
 			{
-				Assert.Equal("/GoToE", action.GetProperty("/S").GetString());
-				Assert.Equal("/C", action.GetProperty("/T").GetProperty("/R").GetString());
-				Assert.Equal("u:inner.pdf", action.GetProperty("/T").GetProperty("/N").GetString());
+				List<JsonElement> objects = QpdfObjects(written);
+				foreach (JsonElement action in Links(objects).Select(l => l.GetProperty("/A")))
+				{
+					Assert.Equal("/GoToE", action.GetProperty("/S").GetString());
+					Assert.Equal("/C", action.GetProperty("/T").GetProperty("/R").GetString());
+					Assert.Equal("u:inner.pdf", action.GetProperty("/T").GetProperty("/N").GetString());
+				}
+				// The file is registered once in the EmbeddedFiles name tree.
+				Assert.Single(objects.Where(o => o.ValueKind == JsonValueKind.Object && o.TryGetProperty("/Names", out var names) &&
+					names.ValueKind == JsonValueKind.Array).SelectMany(o => o.GetProperty("/Names").EnumerateArray()),
+					n => n.ValueKind == JsonValueKind.String && n.GetString() == "u:inner.pdf");
 			}
-			// Both links open the one file, registered once in the EmbeddedFiles name tree.
-			Assert.Single(objects.Where(o => o.ValueKind == JsonValueKind.Object && o.TryGetProperty("/Names", out var names) &&
-				names.ValueKind == JsonValueKind.Array).SelectMany(o => o.GetProperty("/Names").EnumerateArray()),
-				n => n.ValueKind == JsonValueKind.String && n.GetString() == "u:inner.pdf");
 		}
 
 		[Fact]

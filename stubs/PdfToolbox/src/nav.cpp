@@ -149,16 +149,18 @@ void* createDestination(void* document, void* pageHandle, const std::string& kin
 	return new DestinationObject(doc, dest);
 }
 
-void* createFitDestination(void* document, void* pageHandle, int32_t fitActualContent, const std::string& kind, bool withTop, bool withLeft)
+// A /Fit, /FitH (at the top of the crop box) or /FitV (at its left) destination, or its /FitB... form
+// when fitting the actual content.
+void* createFitDestination(void* document, void* pageHandle, int32_t fitActualContent, const std::string& kind)
 {
 	return guard<void*>(nullptr, [&]() -> void* {
 		std::vector<double> numbers;
-		if (withTop || withLeft)
+		if (kind != "/Fit")
 		{
 			Rectangle crop = toRectangle(QPDFPageObjectHelper(get<PdfObject>(pageHandle, "page").oh).getCropBox());
-			numbers.push_back(withTop ? crop.top : crop.left);
+			numbers.push_back(kind == "/FitH" ? crop.top : crop.left);
 		}
-		return createDestination(document, pageHandle, fitActualContent ? kind.substr(0, 4) + "B" + kind.substr(4) : kind, numbers);
+		return createDestination(document, pageHandle, fitActualContent ? "/FitB" + kind.substr(4) : kind, numbers);
 	});
 }
 
@@ -277,7 +279,7 @@ QPDFObjectHandle embeddedAction(const DocPtr& doc, void* fileReference)
 // The embedded file a GoToE action opens, by its name in the EmbeddedFiles name tree; null if not found.
 QPDFObjectHandle embeddedFileOf(const DocPtr& doc, QPDFObjectHandle action)
 {
-	auto file = QPDFEmbeddedFileDocumentHelper(doc->q()).getEmbeddedFile(action.getKey("/T").getKeyIfDict("/N").getUTF8Value());
+	auto file = QPDFEmbeddedFileDocumentHelper(doc->q()).getEmbeddedFile(textOf(action.getKey("/T").getKeyIfDict("/N")));
 	return file ? file->getObjectHandle() : QPDFObjectHandle::newNull();
 }
 
@@ -321,17 +323,17 @@ PTX_API void* PtxPdfNav_DirectDestination_GetPage(void* handle)
 
 PTX_API void* PtxPdfNav_FitPageDestination_Create(void* document, void* page, int32_t fitActualContent)
 {
-	return createFitDestination(document, page, fitActualContent, "/Fit", false, false);
+	return createFitDestination(document, page, fitActualContent, "/Fit");
 }
 
 PTX_API void* PtxPdfNav_FitWidthDestination_Create(void* document, void* page, int32_t fitActualContent)
 {
-	return createFitDestination(document, page, fitActualContent, "/FitH", true, false);
+	return createFitDestination(document, page, fitActualContent, "/FitH");
 }
 
 PTX_API void* PtxPdfNav_FitHeightDestination_Create(void* document, void* page, int32_t fitActualContent)
 {
-	return createFitDestination(document, page, fitActualContent, "/FitV", false, true);
+	return createFitDestination(document, page, fitActualContent, "/FitV");
 }
 
 PTX_API int32_t PtxPdfNav_FitPageDestination_GetFitActualContent(void* handle)
@@ -613,7 +615,7 @@ PTX_API void* PtxPdfNav_Link_Copy(void* targetDocument, void* linkHandle)
 		{
 			QPDFObjectHandle file = embeddedFileOf(link.doc, link.oh.getKey("/A"));
 			if (file.isIndirect())
-				copy.replaceKey("/A", goToEmbeddedAction(registerEmbeddedFile(doc, doc->q().copyForeignObject(file))));
+				action.getKey("/T").replaceKey("/N", textString(registerEmbeddedFile(doc, doc->q().copyForeignObject(file))));
 		}
 		return new PdfObject(doc, copy);
 	});
