@@ -241,6 +241,10 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 				Assert.IsType<FitRectangleDestination>(sections[0].Destination.Target);
 				var old = Assert.IsType<FitWidthDestination>(sections[1].Destination.Target);
 				Assert.Equal(doc.Pages[1], old.Page);
+
+				// A named open destination is kept as a GoTo action.
+				doc.OpenDestination = sections[0].Destination;
+				Assert.IsType<FitRectangleDestination>(Assert.IsType<NamedDestination>(doc.OpenDestination).Target);
 			}
 			using (Document empty = TestPdf.Open(TestPdf.WithPages(A6)))
 				Assert.Empty(empty.Outline);
