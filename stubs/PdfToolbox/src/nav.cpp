@@ -259,21 +259,16 @@ std::string registerEmbeddedFile(const DocPtr& doc, QPDFObjectHandle fileSpec)
 	return name;
 }
 
-// A GoToE action to the first page of an embedded PDF (its name in the EmbeddedFiles name tree).
-QPDFObjectHandle goToEmbeddedAction(const std::string& name)
-{
-	QPDFObjectHandle action = QPDFObjectHandle::parse("<< /S /GoToE /D [0 /Fit] /T << /R /C >> >>");
-	action.getKey("/T").replaceKey("/N", textString(name));
-	return action;
-}
-
+// A GoToE action to the first page of an embedded PDF, named in the EmbeddedFiles name tree.
 QPDFObjectHandle embeddedAction(const DocPtr& doc, void* fileReference)
 {
 	PdfObject& file = get<PdfObject>(fileReference, "file reference");
 	checkSameDocument(doc, file.doc, "file reference");
 	if (!file.oh.isIndirect() || !file.oh.isDictionary() || !file.oh.getKey("/EF").getKeyIfDict("/F").isStream())
 		fail(IllegalArgument, "The file reference is not an embedded file.");
-	return goToEmbeddedAction(registerEmbeddedFile(doc, file.oh));
+	QPDFObjectHandle action = QPDFObjectHandle::parse("<< /S /GoToE /D [0 /Fit] /T << /R /C >> >>");
+	action.getKey("/T").replaceKey("/N", textString(registerEmbeddedFile(doc, file.oh)));
+	return action;
 }
 
 // The embedded file a GoToE action opens, by its name in the EmbeddedFiles name tree; null if not found.
