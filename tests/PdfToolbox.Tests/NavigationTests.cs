@@ -42,7 +42,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 			return list;
 		}
 
-		/// <summary>The values of the written file's objects, as qpdf shows them in its JSON.</summary>
+		/// <summary>The values of the written file's objects other than streams, as qpdf shows them in its JSON.</summary>
 		static List<JsonElement> QpdfObjects(byte[] pdf)
 		{
 			string path = System.IO.Path.GetTempFileName();
@@ -53,7 +53,8 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 				string json = qpdf.StandardOutput.ReadToEnd();
 				qpdf.WaitForExit();
 				var objects = JsonDocument.Parse(json).RootElement.GetProperty("qpdf")[1];
-				return objects.EnumerateObject().Where(o => o.Name.StartsWith("obj:")).Select(o => o.Value.GetProperty("value").Clone()).ToList();
+				return objects.EnumerateObject().Where(o => o.Name.StartsWith("obj:") && o.Value.TryGetProperty("value", out _))
+					.Select(o => o.Value.GetProperty("value").Clone()).ToList();
 			}
 			finally
 			{
