@@ -254,38 +254,15 @@ int32_t setDate(void* handle, const char* key, const Date* date)
 	});
 }
 
-// A value of a foreign document copied into target: indirect objects through copyForeignObject,
-// direct containers item by item (copyForeignObject takes only indirect objects).
-QPDFObjectHandle copyValue(QPDF& target, QPDFObjectHandle v)
-{
-	if (v.isIndirect())
-		return v.getOwningQPDF() == &target ? v : target.copyForeignObject(v);
-	if (v.isArray())
-	{
-		QPDFObjectHandle a = QPDFObjectHandle::newArray();
-		for (auto& item : v.aitems())
-			a.appendItem(copyValue(target, item));
-		return a;
-	}
-	if (v.isDictionary())
-	{
-		QPDFObjectHandle d = QPDFObjectHandle::newDictionary();
-		for (auto& entry : v.ditems())
-			d.replaceKey(entry.first, copyValue(target, entry.second));
-		return d;
-	}
-	return v.shallowCopy();
-}
-
 // An annotation dictionary copied into target without the entries that tie it to its page and to other
 // annotations there (/P, /Parent, /IRT) and without its popup, which the caller copies on its own.
-QPDFObjectHandle copyAnnotation(QPDF& target, QPDFObjectHandle source)
+QPDFObjectHandle copyAnnotation(const DocPtr& target, const DocPtr& from, QPDFObjectHandle source)
 {
 	QPDFObjectHandle copy = QPDFObjectHandle::newDictionary();
 	for (auto& entry : source.ditems())
 		if (entry.first != "/P" && entry.first != "/Parent" && entry.first != "/IRT" && entry.first != "/Popup")
-			copy.replaceKey(entry.first, copyValue(target, entry.second));
-	return target.makeIndirectObject(copy);
+			copy.replaceKey(entry.first, copyForeign(target, from, entry.second));
+	return target->q().makeIndirectObject(copy);
 }
 } // namespace
 
@@ -390,12 +367,11 @@ PTX_API void* PtxPdfAnnots_Annotation_Copy(void* targetDocument, void* annotatio
 	return guard<void*>(nullptr, [&]() -> void* {
 		DocPtr target = docOf(targetDocument, "target document");
 		PdfObject& a = annotation(annotationHandle);
-		a.doc->q().setImmediateCopyFrom(true);
-		QPDFObjectHandle copy = copyAnnotation(target->q(), a.oh);
+		QPDFObjectHandle copy = copyAnnotation(target, a.doc, a.oh);
 		QPDFObjectHandle popup = a.oh.getKey("/Popup");
 		if (popup.isDictionary())
 		{
-			QPDFObjectHandle popupCopy = copyAnnotation(target->q(), popup);
+			QPDFObjectHandle popupCopy = copyAnnotation(target, a.doc, popup);
 			popupCopy.replaceKey("/Parent", copy);
 			copy.replaceKey("/Popup", popupCopy);
 		}

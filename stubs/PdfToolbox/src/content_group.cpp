@@ -85,7 +85,7 @@ PTX_API void* PtxPdfContent_Group_CopyFromPage(void* document, void* pageHandle,
 			fail(IllegalArgument, "The page is not a page.");
 		page.doc->q().pushInheritedAttributesToPage();
 		QPDFObjectHandle form = QPDFPageObjectHelper(page.oh).getFormXObjectForPage(true);
-		return new PdfObject(doc, copyFrom(doc, page.doc, form));
+		return new PdfObject(doc, copyForeign(doc, page.doc, form));
 	});
 }
 

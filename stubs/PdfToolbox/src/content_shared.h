@@ -23,8 +23,6 @@ std::string paintOperators(ContentGeneratorObject& generator, const Paint& paint
 // An ExtGState dictionary for a transparency; stroking and/or filling alpha.
 QPDFObjectHandle extGState(const TransparencyObject& transparency, bool stroking, bool filling);
 
-// An object of source (direct or indirect) for use in target; itself when they are the same document.
-QPDFObjectHandle copyFrom(const DocPtr& target, const DocPtr& source, QPDFObjectHandle object);
 
 // The box a form XObject covers: its /BBox transformed by its /Matrix.
 Rectangle formBox(QPDFObjectHandle form);

@@ -4,6 +4,7 @@
 
 #include <qpdf/QUtil.hh>
 
+#include <algorithm>
 #include <cstdio>
 #include <cstring>
 #include <ctime>
@@ -298,6 +299,33 @@ void checkOpen(const DocPtr& doc)
 {
 	if (!doc || doc->closed)
 		fail(IllegalState, "The document has been closed.");
+}
+
+QPDFObjectHandle copyForeign(const DocPtr& target, const DocPtr& source, QPDFObjectHandle object)
+{
+	if (!object.isInitialized() || object.isNull() || (object.isIndirect() && target == source))
+		return object;
+	if (object.isIndirect())
+	{
+		if (std::find(target->sources.begin(), target->sources.end(), source) == target->sources.end())
+			target->sources.push_back(source);
+		return target->q().copyForeignObject(object);
+	}
+	if (object.isArray())
+	{
+		QPDFObjectHandle a = QPDFObjectHandle::newArray();
+		for (auto& item : object.aitems())
+			a.appendItem(copyForeign(target, source, item));
+		return a;
+	}
+	if (object.isDictionary())
+	{
+		QPDFObjectHandle d = QPDFObjectHandle::newDictionary();
+		for (auto& entry : object.ditems())
+			d.replaceKey(entry.first, copyForeign(target, source, entry.second));
+		return d;
+	}
+	return object.shallowCopy();
 }
 
 std::string addResource(ContentGeneratorObject& generator, const std::string& category, QPDFObjectHandle value)

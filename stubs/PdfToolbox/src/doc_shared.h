@@ -21,10 +21,6 @@ struct PageListObject : Object
 // The decoded data of a stream.
 std::string streamBytes(QPDFObjectHandle stream);
 
-// A copy in target of an indirect object of another document; the source is kept alive until
-// the target is written, since QPDF reads copied stream data lazily.
-QPDFObjectHandle copyForeign(const DocPtr& target, const DocPtr& source, QPDFObjectHandle object);
-
 // The C# Conformance value of a document: its PDF version and PDF/A level (document.cpp).
 int conformanceOf(const DocPtr& doc);
 // Fails with Conformance if the document's PDF version is below major.minor (0x1400 = 1.4).

@@ -254,14 +254,6 @@ std::string streamBytes(QPDFObjectHandle stream)
 	return std::string(reinterpret_cast<char*>(data->getBuffer()), data->getSize());
 }
 
-QPDFObjectHandle copyForeign(const DocPtr& target, const DocPtr& source, QPDFObjectHandle object)
-{
-	if (target == source)
-		fail(IllegalArgument, "The object already belongs to the target document.");
-	target->beforeWrite.push_back([source](Doc&) {});
-	return target->q().copyForeignObject(object.isIndirect() ? object : source->q().makeIndirectObject(object));
-}
-
 int conformanceOf(const DocPtr& doc)
 {
 	if (doc->conformance)
@@ -327,6 +319,7 @@ PTX_API int32_t PtxPdf_Document_Close(void* handle)
 			doc->output.reset();
 			doc->fdfOutput.reset();
 		}
+		doc->sources.clear();
 		return 1;
 	});
 }

@@ -928,30 +928,6 @@ const GlyphData& glyphOf(void* handle, Point* position)
 	return data;
 }
 
-// A PDF object of another document, copied into target (the object itself in the same document).
-QPDFObjectHandle copyTo(Doc& target, const DocPtr& source, QPDFObjectHandle o)
-{
-	if (source.get() == &target || !o.isInitialized() || o.isNull())
-		return o;
-	if (o.isIndirect())
-		return target.q().copyForeignObject(o);
-	if (o.isArray())
-	{
-		QPDFObjectHandle a = QPDFObjectHandle::newArray();
-		for (auto& item : o.aitems())
-			a.appendItem(copyTo(target, source, item));
-		return a;
-	}
-	if (o.isDictionary())
-	{
-		QPDFObjectHandle d = QPDFObjectHandle::newDictionary();
-		for (auto& entry : o.ditems())
-			d.replaceKey(entry.first, copyTo(target, source, entry.second));
-		return d;
-	}
-	return o.shallowCopy();
-}
-
 ElementPtr copyElement(void* document, void* element)
 {
 	DocPtr target = docOf(document, "target document");
@@ -959,12 +935,10 @@ ElementPtr copyElement(void* document, void* element)
 	auto c = std::make_shared<Element>(e);
 	c->doc = target;
 	for (auto& r : c->resources)
-		r.second = copyTo(*target, e.doc, r.second);
-	c->object = copyTo(*target, e.doc, e.object);
+		r.second = copyForeign(target, e.doc, r.second);
+	c->object = copyForeign(target, e.doc, e.object);
 	c->paint.doc = target;
-	c->paint.colorSpace = copyTo(*target, e.doc, e.paint.colorSpace);
-	if (target != e.doc)
-		target->beforeWrite.push_back([source = e.doc](Doc&) {}); // copied stream data is read from the source when written
+	c->paint.colorSpace = copyForeign(target, e.doc, e.paint.colorSpace);
 	return c;
 }
 } // namespace

@@ -637,33 +637,12 @@ std::vector<std::string> appearanceTokens(const std::string& da, int* sizeAt)
 
 // ---- copying: a field node and its kids, without the page (/P) and parent links.
 
-QPDFObjectHandle copyValue(QPDF& to, QPDFObjectHandle value)
+QPDFObjectHandle copyNode(const DocPtr& to, const DocPtr& from, QPDFObjectHandle node, QPDFObjectHandle parent)
 {
-	if (value.isIndirect())
-		return value.getOwningQPDF() == &to ? value : to.copyForeignObject(value);
-	if (value.isArray())
-	{
-		QPDFObjectHandle copy = QPDFObjectHandle::newArray();
-		for (auto& item : value.aitems())
-			copy.appendItem(copyValue(to, item));
-		return copy;
-	}
-	if (value.isDictionary())
-	{
-		QPDFObjectHandle copy = QPDFObjectHandle::newDictionary();
-		for (auto& entry : value.ditems())
-			copy.replaceKey(entry.first, copyValue(to, entry.second));
-		return copy;
-	}
-	return value.shallowCopy();
-}
-
-QPDFObjectHandle copyNode(QPDF& to, QPDFObjectHandle node, QPDFObjectHandle parent)
-{
-	QPDFObjectHandle copy = to.makeIndirectObject(QPDFObjectHandle::newDictionary());
+	QPDFObjectHandle copy = to->q().makeIndirectObject(QPDFObjectHandle::newDictionary());
 	for (auto& entry : node.ditems())
 		if (entry.first != "/Parent" && entry.first != "/P" && entry.first != "/Kids")
-			copy.replaceKey(entry.first, copyValue(to, entry.second));
+			copy.replaceKey(entry.first, copyForeign(to, from, entry.second));
 	if (parent.isInitialized())
 		copy.replaceKey("/Parent", parent);
 	if (node.getKey("/Kids").isArray())
@@ -671,7 +650,7 @@ QPDFObjectHandle copyNode(QPDF& to, QPDFObjectHandle node, QPDFObjectHandle pare
 		QPDFObjectHandle kids = QPDFObjectHandle::newArray();
 		for (auto& kid : kidsOf(node))
 			if (kid.isDictionary())
-				kids.appendItem(copyNode(to, kid, copy));
+				kids.appendItem(copyNode(to, from, kid, copy));
 		copy.replaceKey("/Kids", kids);
 	}
 	return copy;
@@ -857,10 +836,10 @@ PTX_API void* PtxPdfForms_FieldNode_Copy(void* targetDocument, void* fieldNode)
 		DocPtr target = docOf(targetDocument, "target document");
 		PdfObject& field = nodeOf(fieldNode, "field node");
 		acroForm(*target);
-		QPDFObjectHandle copy = copyNode(target->q(), field.oh, QPDFObjectHandle());
+		QPDFObjectHandle copy = copyNode(target, field.doc, field.oh, QPDFObjectHandle());
 		for (const char* key : {"/FT", "/Ff", "/V", "/DV", "/DA", "/Q", "/MaxLen", "/Opt"})
 			if (!copy.hasKey(key) && !inherited(field.oh, key).isNull())
-				copy.replaceKey(key, copyValue(target->q(), inherited(field.oh, key)));
+				copy.replaceKey(key, copyForeign(target, field.doc, inherited(field.oh, key)));
 		return new PdfObject(target, copy);
 	});
 }

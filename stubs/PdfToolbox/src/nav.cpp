@@ -603,14 +603,14 @@ PTX_API void* PtxPdfNav_Link_Copy(void* targetDocument, void* linkHandle)
 		}
 		if (!link.oh.isIndirect())
 			fail(Unsupported, "The stand-in copies only links that are indirect objects.");
-		QPDFObjectHandle copy = doc->q().copyForeignObject(link.oh);
+		QPDFObjectHandle copy = copyForeign(doc, link.doc, link.oh);
 		copy.removeKey("/P");
 		QPDFObjectHandle action = copy.getKey("/A");
 		if (action.isDictionary() && action.getKey("/S").isNameAndEquals("/GoToE"))
 		{
 			QPDFObjectHandle file = embeddedFileOf(link.doc, link.oh.getKey("/A"));
 			if (file.isIndirect())
-				action.getKey("/T").replaceKey("/N", textString(registerEmbeddedFile(doc, doc->q().copyForeignObject(file))));
+				action.getKey("/T").replaceKey("/N", textString(registerEmbeddedFile(doc, copyForeign(doc, link.doc, file))));
 		}
 		return new PdfObject(doc, copy);
 	});

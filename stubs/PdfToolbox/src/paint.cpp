@@ -20,33 +20,6 @@ size_t ColorSpaceObject::hash() const
 	return std::hash<const void*>()(doc.get()) ^ std::hash<std::string>()(cs.unparseResolved());
 }
 
-QPDFObjectHandle copyFrom(const DocPtr& target, const DocPtr& source, QPDFObjectHandle object)
-{
-	if (target == source)
-		return object;
-	if (object.isIndirect())
-	{
-		// QPDF reads copied stream data lazily: the source is kept until the target is written.
-		target->beforeWrite.push_back([source](Doc&) {});
-		return target->q().copyForeignObject(object);
-	}
-	if (object.isArray())
-	{
-		QPDFObjectHandle a = QPDFObjectHandle::newArray();
-		for (auto& item : object.aitems())
-			a.appendItem(copyFrom(target, source, item));
-		return a;
-	}
-	if (object.isDictionary())
-	{
-		QPDFObjectHandle d = QPDFObjectHandle::newDictionary();
-		for (auto& entry : object.ditems())
-			d.replaceKey(entry.first, copyFrom(target, source, entry.second));
-		return d;
-	}
-	return object.shallowCopy();
-}
-
 int colorSpaceComponents(QPDFObjectHandle cs)
 {
 	switch (colorSpaceType(cs))
@@ -194,7 +167,7 @@ PTX_API void* PtxPdfContent_ColorSpace_Copy(void* document, void* colorSpace)
 		DocPtr doc = docOf(document);
 		ColorSpaceObject& cs = get<ColorSpaceObject>(colorSpace, "colour space");
 		checkOpen(cs.doc);
-		return new ColorSpaceObject(doc, copyFrom(doc, cs.doc, cs.cs));
+		return new ColorSpaceObject(doc, copyForeign(doc, cs.doc, cs.cs));
 	});
 }
 
@@ -247,7 +220,7 @@ PTX_API void* PtxPdfContent_IccBasedColorSpace_Copy(void* document, void* colorS
 	return guard<void*>(nullptr, [&]() -> void* {
 		DocPtr doc = docOf(document);
 		ColorSpaceObject& cs = iccOf(colorSpace);
-		return new ColorSpaceObject(doc, copyFrom(doc, cs.doc, cs.cs));
+		return new ColorSpaceObject(doc, copyForeign(doc, cs.doc, cs.cs));
 	});
 }
 

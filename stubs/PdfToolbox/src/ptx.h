@@ -170,6 +170,8 @@ struct Doc
 	bool closed = false;
 	// Work done just before a created document is written, added by the areas that need it.
 	std::vector<std::function<void(Doc&)>> beforeWrite;
+	// Documents objects were copied from: QPDF reads copied stream data from them when this one is written.
+	std::vector<std::shared_ptr<Doc>> sources;
 	QPDF& q() const { return *pdf; }
 };
 using DocPtr = std::shared_ptr<Doc>;
@@ -208,6 +210,10 @@ DocPtr docOf(void* documentHandle, const char* what = "document");
 void checkOpen(const DocPtr& doc);
 // Fails with IllegalArgument unless the object belongs to the document.
 void checkSameDocument(const DocPtr& doc, const DocPtr& other, const char* what);
+// A copy in target of an object of source: indirect objects of another document through
+// QPDF::copyForeignObject (the target keeps the source in Doc::sources until it is closed), those of the
+// same document as they are, direct arrays and dictionaries item by item.
+QPDFObjectHandle copyForeign(const DocPtr& target, const DocPtr& source, QPDFObjectHandle object);
 
 // ---- shared by the content, annotation and navigation areas (defined in paint.cpp).
 // A colour space of a document: a name (/DeviceRGB) or an array (indirect for ICC, Separation...).
