@@ -51,12 +51,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 		// The annotation dictionaries of a written PDF by /Subtype, and every object, from qpdf --json.
 		private static (Dictionary<string, JsonElement> Annotations, JsonElement Objects) Inspect(byte[] pdf)
 		{
-			string file = System.IO.Path.GetTempFileName();
-			File.WriteAllBytes(file, pdf);
-			var qpdf = Process.Start(new ProcessStartInfo("qpdf", $"--json --json-key=qpdf \"{file}\"") { RedirectStandardOutput = true });
-			string json = qpdf.StandardOutput.ReadToEnd();
-			qpdf.WaitForExit();
-			File.Delete(file);
+			string json = TestPdf.Tool("qpdf", pdf, "--json", "--json-key=qpdf", "FILE");
 			JsonElement objects = JsonDocument.Parse(json).RootElement.GetProperty("qpdf")[1];
 			var annotations = new Dictionary<string, JsonElement>();
 			foreach (JsonProperty o in objects.EnumerateObject())

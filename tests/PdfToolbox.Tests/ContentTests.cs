@@ -15,35 +15,12 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 	{
 		private static readonly Size PageSize = new Size { Width = 300, Height = 200 };
 
-		/// <summary>Runs a qpdf or poppler tool on the PDF (FILE in the arguments) and returns its output.</summary>
-		private static string Tool(string name, byte[] pdf, params string[] args)
-		{
-			string file = System.IO.Path.GetTempFileName();
-			File.WriteAllBytes(file, pdf);
-			var info = new ProcessStartInfo(name) { RedirectStandardOutput = true };
-			foreach (string arg in args)
-				info.ArgumentList.Add(arg == "FILE" ? file : arg);
-			using (Process p = Process.Start(info))
-			{
-				string output = p.StandardOutput.ReadToEnd();
-				p.WaitForExit();
-				File.Delete(file);
-				return output;
-			}
-		}
-
 		/// <summary>xMin, yMin, xMax, yMax (from the top) of a word in the output of pdftotext -bbox.</summary>
 		private static double[] WordBox(string words, string word)
 		{
 			var m = System.Text.RegularExpressions.Regex.Match(words, $"xMin=\"(.*?)\" yMin=\"(.*?)\" xMax=\"(.*?)\" yMax=\"(.*?)\">{word}<");
 			Assert.True(m.Success, word + " is not on the page");
 			return m.Groups.Values.Skip(1).Select(g => double.Parse(g.Value, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
-		}
-
-		/// <summary>The PDF with its streams uncompressed, to read the content operators.</summary>
-		private static string Qdf(byte[] pdf)
-		{
-			return Tool("qpdf", pdf, "--qdf", "--no-original-object-ids", "FILE", "-");
 		}
 
 		/// <summary>Writes a one-page document whose page content <paramref name="draw"/> generates.</summary>
@@ -171,7 +148,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 				generator.Save();
 			});
 
-			string qdf = Qdf(pdf);
+			string qdf = TestPdf.Qdf(pdf);
 			Assert.Contains("1 0 0 1 5 7 cm\n0 0 m\n150 0 l\n150 100 l\n0 100 l\nh\nW* n\n", qdf);
 			Assert.Contains("1 0 0 rg\n0 0 1 RG\n2.5 w\n10 10 m\n110 10 l\n110 60 l\n10 60 l\nh\n20 20 m\n40 40 l\nB*\nQ\nQ\n", qdf);
 			Assert.Contains("/GS1 gs\n0.5 G\n1 w\n", qdf);
@@ -228,10 +205,10 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 				generator.PaintImageMask(mask, new Rectangle { Left = 150, Bottom = 10, Right = 250, Top = 30 }, Rgb(doc, 0, 0, 1));
 			});
 
-			string[] rows = Tool("pdfimages", pdf, "-list", "FILE").Split('\n').Skip(2).Where(l => l.Length > 0).ToArray();
+			string[] rows = TestPdf.Tool("pdfimages", pdf, "-list", "FILE").Split('\n').Skip(2).Where(l => l.Length > 0).ToArray();
 			Assert.Equal(new[] { "image", "image", "smask", "stencil" }, rows.Select(r => r.Split(' ', StringSplitOptions.RemoveEmptyEntries)[2]));
 			Assert.Contains("jpeg", rows[0]);
-			Assert.Contains("60 0 0 40 10 10 cm", Qdf(pdf));
+			Assert.Contains("60 0 0 40 10 10 cm", TestPdf.Qdf(pdf));
 		}
 
 		[Fact]
@@ -282,10 +259,10 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 					generator.PaintGroup(stamp, new Rectangle { Left = 150, Bottom = 100, Right = 300, Top = 200 }, null);
 				});
 
-			string qdf = Qdf(pdf);
+			string qdf = TestPdf.Qdf(pdf);
 			Assert.Contains("/I true", qdf);
 			Assert.Contains("0.5 0 0 0.5 0 0 cm\n/X1 Do", qdf);
-			Assert.Equal(160, WordBox(Tool("pdftotext", pdf, "-bbox", "FILE", "-"), "Stamped")[0], 3);
+			Assert.Equal(160, WordBox(TestPdf.Tool("pdftotext", pdf, "-bbox", "FILE", "-"), "Stamped")[0], 3);
 		}
 
 		[Fact]
@@ -341,7 +318,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 				generator.ClipWithText(clip);
 			});
 
-			string words = Tool("pdftotext", pdf, "-bbox", "FILE", "-");
+			string words = TestPdf.Tool("pdftotext", pdf, "-bbox", "FILE", "-");
 			double[] hello = WordBox(words, "Hello"), second = WordBox(words, "Second"), moved = WordBox(words, "Moved");
 			Assert.Equal(50, hello[0], 3);
 			Assert.Equal(50 + width, hello[2], 3);
@@ -350,8 +327,8 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 			Assert.Equal(200, moved[0], 3);
 			Assert.Equal(130, moved[3] - hello[3], 3);
 			Assert.Contains("Clip", words);
-			Assert.Contains("7 Tr", Qdf(pdf));
-			Assert.Contains("DejaVuSans", Tool("pdffonts", pdf, "FILE"));
+			Assert.Contains("7 Tr", TestPdf.Qdf(pdf));
+			Assert.Contains("DejaVuSans", TestPdf.Tool("pdffonts", pdf, "FILE"));
 		}
 
 		[Fact]

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Text;
 using TalvoDor.BraviRen.PdfToolbox.Geometry.Real;
@@ -116,45 +115,16 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 				doc.Pages.AddRange(PageList.Copy(doc, source.Pages.GetRange(0, 1), null));
 
 			Assert.StartsWith("%FDF-1.2", Encoding.ASCII.GetString(fdf.ToArray(), 0, 8));
-			Assert.Contains("/Square", Qpdf.Text(fdf.ToArray()));
-			Assert.DoesNotContain("/Square", Qpdf.Text(pdf.ToArray()));
-			Assert.Contains("/Widget", Qpdf.Text(pdf.ToArray()));
+			Assert.Contains("/Square", TestPdf.Qdf(fdf.ToArray()));
+			Assert.DoesNotContain("/Square", TestPdf.Qdf(pdf.ToArray()));
+			Assert.Contains("/Widget", TestPdf.Qdf(pdf.ToArray()));
 
 			byte[] merged = TestPdf.Create(target =>
 			{
 				using (Document doc = Document.OpenWithFdf(new MemoryStream(pdf.ToArray()), new MemoryStream(fdf.ToArray()), null))
 					target.Pages.Add(Page.Copy(target, doc.Pages[0], null));
 			});
-			Assert.Contains("/Square", Qpdf.Text(merged));
-		}
-	}
-
-	/// <summary>Shows a written PDF the way qpdf sees it.</summary>
-	internal static class Qpdf
-	{
-		/// <summary>The file in qpdf's QDF form: uncompressed, one object after the other.</summary>
-		public static string Text(byte[] pdf)
-		{
-			string path = Path.GetTempFileName();
-			File.WriteAllBytes(path, pdf);
-			try
-			{
-				var start = new ProcessStartInfo("qpdf", $"--qdf --object-streams=disable --no-original-object-ids --decrypt \"{path}\" -")
-				{
-					RedirectStandardOutput = true,
-					RedirectStandardError = true,
-				};
-				using (Process qpdf = Process.Start(start))
-				{
-					string text = qpdf.StandardOutput.ReadToEnd();
-					qpdf.WaitForExit();
-					return text;
-				}
-			}
-			finally
-			{
-				File.Delete(path);
-			}
+			Assert.Contains("/Square", TestPdf.Qdf(merged));
 		}
 	}
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
@@ -44,26 +43,6 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 					doc.FormFields.Add(entry.Key, entry.Value);
 				}
 			});
-		}
-
-		static string Run(string program, params string[] arguments)
-		{
-			var start = new ProcessStartInfo(program) { RedirectStandardOutput = true, UseShellExecute = false };
-			foreach (string argument in arguments)
-				start.ArgumentList.Add(argument);
-			using (Process process = Process.Start(start))
-			{
-				string output = process.StandardOutput.ReadToEnd();
-				process.WaitForExit();
-				return output;
-			}
-		}
-
-		static string WriteTemp(byte[] pdf)
-		{
-			string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pdf");
-			File.WriteAllBytes(path, pdf);
-			return path;
 		}
 
 		[Fact]
@@ -140,14 +119,12 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 				};
 			});
 
-			string path = WriteTemp(pdf);
-			using (JsonDocument json = JsonDocument.Parse(Run("qpdf", "--json", "--json-key=acroform", path)))
+			using (JsonDocument json = JsonDocument.Parse(TestPdf.Tool("qpdf", pdf, "--json", "--json-key=acroform", "FILE")))
 			{
 				var types = json.RootElement.GetProperty("acroform").GetProperty("fields").EnumerateArray()
 					.Select(f => f.GetProperty("fullname").GetString() + " " + f.GetProperty("fieldtype").GetString()).Distinct();
 				Assert.Equal(new[] { "sub.inner /Tx", "text /Tx", "comb /Tx", "check /Btn", "list /Ch", "combo /Ch", "radio /Btn" }, types);
 			}
-			File.Delete(path);
 			using (Document doc = TestPdf.Open(pdf))
 			{
 				Assert.Equal(new[] { typeof(SubForm), typeof(GeneralTextField), typeof(CombTextField), typeof(CheckBox), typeof(ListBox),
@@ -226,9 +203,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 				Assert.Equal("typed", empty.EditableItemName);
 			}
 
-			string path = WriteTemp(pdf);
-			string shown = Run("pdftotext", path, "-");
-			File.Delete(path);
+			string shown = TestPdf.Tool("pdftotext", pdf, "FILE", "-");
 			Assert.Contains("Hello form", shown);
 			Assert.Contains("Basel", shown);
 			Assert.DoesNotContain("hidden", shown);

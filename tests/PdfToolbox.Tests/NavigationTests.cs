@@ -45,21 +45,10 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 		/// <summary>The values of the written file's objects other than streams, as qpdf shows them in its JSON.</summary>
 		static List<JsonElement> QpdfObjects(byte[] pdf)
 		{
-			string path = System.IO.Path.GetTempFileName();
-			File.WriteAllBytes(path, pdf);
-			try
-			{
-				var qpdf = Process.Start(new ProcessStartInfo("qpdf", $"--json=2 --json-key=qpdf \"{path}\"") { RedirectStandardOutput = true });
-				string json = qpdf.StandardOutput.ReadToEnd();
-				qpdf.WaitForExit();
-				var objects = JsonDocument.Parse(json).RootElement.GetProperty("qpdf")[1];
-				return objects.EnumerateObject().Where(o => o.Name.StartsWith("obj:") && o.Value.TryGetProperty("value", out _))
-					.Select(o => o.Value.GetProperty("value").Clone()).ToList();
-			}
-			finally
-			{
-				File.Delete(path);
-			}
+			string json = TestPdf.Tool("qpdf", pdf, "--json=2", "--json-key=qpdf", "FILE");
+			var objects = JsonDocument.Parse(json).RootElement.GetProperty("qpdf")[1];
+			return objects.EnumerateObject().Where(o => o.Name.StartsWith("obj:") && o.Value.TryGetProperty("value", out _))
+				.Select(o => o.Value.GetProperty("value").Clone()).ToList();
 		}
 
 		static IEnumerable<JsonElement> Links(List<JsonElement> objects)

@@ -33,7 +33,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 				Assert.Equal(new Rectangle { Left = 10, Bottom = 10, Right = 190, Top = 190 }, doc.Pages[1].TrimBox);
 				Assert.Equal(200, doc.Pages[2].Size.Width);
 			}
-			string text = Qpdf.Text(merged);
+			string text = TestPdf.Qdf(merged);
 			Assert.Contains("/Title (Second)", text);
 			Assert.Contains("/Fields [", text);
 			Assert.Contains("(p2)", text);
@@ -57,7 +57,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 					target.Pages.AddRange(PageList.Copy(target, source.Pages, options));
 			});
 
-			string text = Qpdf.Text(copied);
+			string text = TestPdf.Qdf(copied);
 			Assert.DoesNotContain("/Square", text);
 			Assert.DoesNotContain("/Widget", text);
 			Assert.DoesNotContain("/Link", text);
@@ -74,7 +74,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 					parts.Add(TestPdf.Create(target => target.Pages.Add(Page.Copy(target, page, null))));
 
 			Assert.Equal(2, parts.Count);
-			string first = Qpdf.Text(parts[0]);
+			string first = TestPdf.Qdf(parts[0]);
 			Assert.DoesNotContain("/Link", first);
 			Assert.Contains("/Widget", first);
 			using (Document doc = TestPdf.Open(parts[1]))
@@ -122,7 +122,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 				}
 			});
 
-			string text = Qpdf.Text(copied);
+			string text = TestPdf.Qdf(copied);
 			Assert.DoesNotContain("(p2)", text);
 			Assert.Contains("/T (name_1)", text);
 		}
@@ -168,7 +168,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 				Assert.Null(page.BleedBox);
 				Assert.Null(page.ArtBox);
 			}
-			Assert.Contains("/Rotate 270", Qpdf.Text(pdf));
+			Assert.Contains("/Rotate 270", TestPdf.Qdf(pdf));
 		}
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using TalvoDor.BraviRen.PdfToolbox.Geometry.Real;
 using TalvoDor.BraviRen.PdfToolbox.Pdf;
@@ -35,6 +36,37 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 		public static string DataPath(string name)
 		{
 			return Path.Combine(AppContext.BaseDirectory, "data", name);
+		}
+
+		/// <summary>Runs a qpdf or poppler tool on the PDF (FILE in the arguments) and returns its output.</summary>
+		public static string Tool(string program, byte[] pdf, params string[] args)
+		{
+			string file = Path.GetTempFileName();
+			File.WriteAllBytes(file, pdf);
+			try
+			{
+				var info = new ProcessStartInfo(program) { RedirectStandardOutput = true, RedirectStandardError = true };
+				foreach (string arg in args)
+					info.ArgumentList.Add(arg == "FILE" ? file : arg);
+				using (Process p = Process.Start(info))
+				{
+					p.ErrorDataReceived += (sender, e) => { };
+					p.BeginErrorReadLine();
+					string output = p.StandardOutput.ReadToEnd();
+					p.WaitForExit();
+					return output;
+				}
+			}
+			finally
+			{
+				File.Delete(file);
+			}
+		}
+
+		/// <summary>The file in qpdf's QDF form: decrypted, uncompressed, one object after the other.</summary>
+		public static string Qdf(byte[] pdf)
+		{
+			return Tool("qpdf", pdf, "--qdf", "--object-streams=disable", "--no-original-object-ids", "--decrypt", "FILE", "-");
 		}
 	}
 }
