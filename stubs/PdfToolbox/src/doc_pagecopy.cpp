@@ -165,7 +165,9 @@ void finish(CopyState& state, Doc& doc)
 		items.push_back(item);
 	size_t existing = items.size();
 	for (auto& source : state.sources)
-		for (auto& item : QPDFOutlineDocumentHelper(*source.first).getTopLevelOutlines())
+	{
+		QPDFOutlineDocumentHelper outline(*source.first); // the items refer to it to resolve named destinations
+		for (auto& item : outline.getTopLevelOutlines())
 		{
 			QPDFObjectHandle copy = copyOutlineItem(q, *source.first, item, [&](SourceKey key) {
 				return state.outlinePages.count(key) ? pageOf(key) : QPDFObjectHandle::newNull();
@@ -173,6 +175,7 @@ void finish(CopyState& state, Doc& doc)
 			if (!copy.isNull())
 				items.push_back(copy);
 		}
+	}
 	if (items.size() == existing)
 		return;
 	if (!outlines.isDictionary())
