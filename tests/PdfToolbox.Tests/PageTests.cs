@@ -17,6 +17,11 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 			return Document.Open(File.OpenRead(TestPdf.DataPath("doc_source.pdf")), null);
 		}
 
+		private static Document OpenForms()
+		{
+			return Document.Open(File.OpenRead(TestPdf.DataPath("forms_sample.pdf")), null);
+		}
+
 		[Fact]
 		public void MergingKeepsLinksFieldsOutlineAndNamedDestinations()
 		{
@@ -79,6 +84,19 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 			Assert.Contains("/Widget", first);
 			using (Document doc = TestPdf.Open(parts[1]))
 				Assert.Single(doc.Pages);
+		}
+
+		[Fact]
+		public void FormPagesCopyWithTheFormsDefaultAppearance()
+		{
+			byte[] copied = TestPdf.Create(target =>
+			{
+				using (Document source = OpenForms())
+					target.Pages.AddRange(PageList.Copy(target, source.Pages, null));
+				Assert.True(target.FormFields.ContainsKey("city"));
+			});
+
+			Assert.Contains("/DA (/Helv 0 Tf 0 g)", TestPdf.Qdf(copied));
 		}
 
 		[Fact]

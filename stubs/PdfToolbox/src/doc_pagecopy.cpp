@@ -329,7 +329,8 @@ void copyFormDefaults(QPDF& target, QPDF& source)
 	QPDFObjectHandle from = source.getRoot().getKey("/AcroForm"), to = acroFormOf(target);
 	for (const char* key : {"/DR", "/DA", "/NeedAppearances"})
 		if (from.isDictionary() && from.hasKey(key) && !to.hasKey(key))
-			to.replaceKey(key, from.getKey(key).isDictionary() ? copyOf(target, source, from.getKey(key)) : from.getKey(key));
+			to.replaceKey(key, from.getKey(key).isDictionary() ? copyOf(target, source, from.getKey(key))
+															   : QPDFObjectHandle::parse(from.getKey(key).unparseResolved()));
 }
 
 // Draws an annotation's normal appearance into the target page as a form XObject; returns the operators.
