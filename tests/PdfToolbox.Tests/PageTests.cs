@@ -6,6 +6,7 @@ using TalvoDor.BraviRen.PdfToolbox.Geometry;
 using TalvoDor.BraviRen.PdfToolbox.Geometry.Real;
 using TalvoDor.BraviRen.PdfToolbox.Internal;
 using TalvoDor.BraviRen.PdfToolbox.Pdf;
+using TalvoDor.BraviRen.PdfToolbox.Pdf.Forms;
 using Xunit;
 
 namespace TalvoDor.BraviRen.PdfToolbox.Tests
@@ -97,6 +98,24 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 			});
 
 			Assert.Contains("/DA (/Helv 0 Tf 0 g)", TestPdf.Qdf(copied));
+		}
+
+		[Fact]
+		public void CopyingAFormTwiceRenamesTheSecondCopyAsWholeTrees()
+		{
+			byte[] copied = TestPdf.Create(target =>
+			{
+				using (Document source = OpenForms())
+					for (int i = 0; i < 2; i++)
+						target.Pages.AddRange(PageList.Copy(target, source.Pages, null));
+			});
+
+			using (Document doc = TestPdf.Open(copied))
+			{
+				Assert.Equal(new[] { "name", "pin" }, ((SubForm)doc.FormFields["person"]).Children.Keys);
+				Assert.Equal(new[] { "name", "pin" }, ((SubForm)doc.FormFields["person_1"]).Children.Keys);
+				Assert.Equal(2, ((Field)doc.FormFields["size"]).Widgets.Count);
+			}
 		}
 
 		[Fact]

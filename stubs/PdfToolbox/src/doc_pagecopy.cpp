@@ -308,7 +308,7 @@ QPDFObjectHandle attachField(CopyState& state, QPDF& target, QPDF& source, QPDFO
 	return copy;
 }
 
-// The target's copy of a source field, made once per target; its kids come as their widgets are copied.
+// The target's copy of a source field, made once per copy; its kids come as their widgets are copied.
 QPDFObjectHandle copyField(CopyState& state, QPDF& target, QPDF& source, QPDFObjectHandle field, const PageCopyOptionsObject& o)
 {
 	SourceKey key = keyOf(source, field);
@@ -429,6 +429,7 @@ std::vector<QPDFObjectHandle> copyPages(void* document, const DocPtr& source, co
 		fail(IllegalArgument, "Pages are copied to another document, not to their own.");
 	requireVersion(target, conformanceOf(source) & 0xFF00, "Copying these pages");
 	CopyState& state = stateOf(target, source);
+	state.fields.clear(); // each copy makes its own field copies
 	source->q().pushInheritedAttributesToPage();
 	std::vector<QPDFObjectHandle> copies;
 	for (auto& page : pages)
