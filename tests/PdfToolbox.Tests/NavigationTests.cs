@@ -183,6 +183,29 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 			}
 		}
 
+		// Two pages; a link on the first leads to the second.
+		static byte[] LinkToSecondPage()
+		{
+			return TestPdf.Create(doc =>
+			{
+				Page first = AddPage(doc), second = AddPage(doc);
+				first.Links.Add(InternalLink.Create(doc, Box, FitPageDestination.Create(doc, second, false)));
+			});
+		}
+
+		[Fact]
+		public void LinkOfACopiedPageLeadsToTheCopiedTargetBeforeWriting()
+		{
+			using (Document source = TestPdf.Open(LinkToSecondPage()))
+			using (Document doc = Document.Create(new MemoryStream(), null, null))
+			{
+				foreach (Page page in source.Pages)
+					doc.Pages.Add(Page.Copy(doc, page, null));
+				var dest = (FitPageDestination)((InternalLink)doc.Pages[0].Links[0]).Destination;
+				Assert.Equal(doc.Pages[1], dest.Page);
+			}
+		}
+
 		[Fact]
 		public void FitDestinationsAndOpenDestinationReadBackAfterWriting()
 		{

@@ -123,6 +123,13 @@ QPDFObjectHandle copyOutlineItem(QPDF& target, QPDF& source, QPDFOutlineObjectHe
 	return copy;
 }
 
+// Puts the explicit destination to the target's copy of its page into the annotation's copy.
+void setDestination(PendingDestination& p, QPDFObjectHandle page)
+{
+	QPDFObjectHandle holder = p.inAction ? p.annot.getKey("/A") : p.annot;
+	holder.replaceKey(p.inAction ? "/D" : "/Dest", destinationArray(page, p.rest));
+}
+
 // Run before the target is written: the pending destinations and the outline items.
 void finish(CopyState& state, Doc& doc)
 {
@@ -137,7 +144,6 @@ void finish(CopyState& state, Doc& doc)
 	for (auto& p : state.pending)
 	{
 		QPDFObjectHandle page = pageOf(p.target);
-		QPDFObjectHandle holder = p.inAction ? p.annot.getKey("/A") : p.annot;
 		if (page.isNull())
 		{
 			QPDFObjectHandle annots = p.page.getKey("/Annots"), kept = QPDFObjectHandle::newArray();
@@ -147,7 +153,7 @@ void finish(CopyState& state, Doc& doc)
 			p.page.replaceKey("/Annots", kept);
 		}
 		else if (p.name.empty())
-			holder.replaceKey(p.inAction ? "/D" : "/Dest", destinationArray(page, p.rest));
+			setDestination(p, page);
 		else
 		{
 			QPDFObjectHandle names = q.getRoot().getKey("/Names");
@@ -434,6 +440,9 @@ std::vector<QPDFObjectHandle> copyPages(void* document, const DocPtr& source, co
 	std::vector<QPDFObjectHandle> copies;
 	for (auto& page : pages)
 		copies.push_back(copyPage(state, target->q(), source->q(), page, o));
+	for (auto& p : state.pending) // read as the pages copied so far before the target is written
+		if (p.name.empty() && state.pages.count(p.target))
+			setDestination(p, state.pages[p.target]);
 	return copies;
 }
 
