@@ -207,6 +207,18 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 		}
 
 		[Fact]
+		public void CopiedInternalLinkLeadsToTheCopyOfItsPage()
+		{
+			using (Document source = TestPdf.Open(LinkToSecondPage()))
+			using (Document doc = Document.Create(new MemoryStream(), null, null))
+			{
+				doc.Pages.Add(Page.Copy(doc, source.Pages[1], null));
+				var link = (InternalLink)Link.Copy(doc, source.Pages[0].Links[0]);
+				Assert.Equal(doc.Pages[0], ((FitPageDestination)link.Destination).Page);
+			}
+		}
+
+		[Fact]
 		public void FitDestinationsAndOpenDestinationReadBackAfterWriting()
 		{
 			byte[] pdf = TestPdf.Create(doc =>

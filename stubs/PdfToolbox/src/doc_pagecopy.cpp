@@ -190,9 +190,10 @@ void finish(CopyState& state, Doc& doc)
 	linkChildren(outlines, items, true);
 }
 
+std::map<Doc*, std::weak_ptr<CopyState>> states; // of the targets
+
 CopyState& stateOf(const DocPtr& target, const DocPtr& source)
 {
-	static std::map<Doc*, std::weak_ptr<CopyState>> states;
 	std::shared_ptr<CopyState> state = states[target.get()].lock();
 	if (!state)
 	{
@@ -462,6 +463,14 @@ int32_t setOption(void* handle, int32_t PageCopyOptionsObject::*field, int32_t v
 	});
 }
 } // namespace
+
+QPDFObjectHandle ptx::copiedPage(const DocPtr& target, QPDF& source, QPDFObjectHandle page)
+{
+	std::shared_ptr<CopyState> state = states[target.get()].lock();
+	if (state && state->pages.count(keyOf(source, page)))
+		return state->pages[keyOf(source, page)];
+	return QPDFObjectHandle::newNull();
+}
 
 PTX_API void* PtxPdf_PageList_Copy(void* document, void* list, void* options)
 {

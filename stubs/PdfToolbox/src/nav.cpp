@@ -605,6 +605,9 @@ PTX_API void* PtxPdfNav_Link_Copy(void* targetDocument, void* linkHandle)
 			fail(Unsupported, "The stand-in copies only links that are indirect objects.");
 		QPDFObjectHandle copy = copyForeign(doc, link.doc, link.oh);
 		copy.removeKey("/P");
+		QPDFObjectHandle dest = destinationIn(copy);
+		if (dest.isArray() && dest.getArrayNItems() > 0)
+			dest.setArrayItem(0, copiedPage(doc, link.doc->q(), destinationIn(link.oh).getArrayItem(0)));
 		QPDFObjectHandle action = copy.getKey("/A");
 		if (action.isDictionary() && action.getKey("/S").isNameAndEquals("/GoToE"))
 		{

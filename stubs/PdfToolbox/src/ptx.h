@@ -214,6 +214,8 @@ void checkSameDocument(const DocPtr& doc, const DocPtr& other, const char* what)
 // QPDF::copyForeignObject (the target keeps the source in Doc::sources until it is closed), those of the
 // same document as they are, direct arrays and dictionaries item by item.
 QPDFObjectHandle copyForeign(const DocPtr& target, const DocPtr& source, QPDFObjectHandle object);
+// The target's copy of a source page made by page copying, or null (doc_pagecopy.cpp).
+QPDFObjectHandle copiedPage(const DocPtr& target, QPDF& source, QPDFObjectHandle page);
 
 // ---- shared by the content, annotation and navigation areas (defined in paint.cpp).
 // A colour space of a document: a name (/DeviceRGB) or an array (indirect for ICC, Separation...).
