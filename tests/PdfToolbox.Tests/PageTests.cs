@@ -119,6 +119,20 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 		}
 
 		[Fact]
+		public void PagesAreNeitherCreatedNorCopiedInAnOpenedDocument()
+		{
+			var size = new Size { Width = 100, Height = 100 };
+			using (Document opened = OpenSource())
+			using (Document created = Document.Create(new MemoryStream(), null, null))
+			{
+				var e = Assert.Throws<PdfToolboxException>(() => Page.Create(opened, size));
+				Assert.Equal(ErrorCode.IllegalArgument, e.ErrorCode);
+				e = Assert.Throws<PdfToolboxException>(() => Page.Copy(opened, Page.Create(created, size), null));
+				Assert.Equal(ErrorCode.IllegalArgument, e.ErrorCode);
+			}
+		}
+
+		[Fact]
 		public void PageCopyOptionsReadBackWhatWasSetAndRejectUnknownValues()
 		{
 			var options = new PageCopyOptions();

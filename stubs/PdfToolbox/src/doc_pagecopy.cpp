@@ -428,7 +428,7 @@ QPDFObjectHandle copyPage(CopyState& state, QPDF& target, QPDF& source, QPDFObje
 
 std::vector<QPDFObjectHandle> copyPages(void* document, const DocPtr& source, const std::vector<QPDFObjectHandle>& pages, void* options)
 {
-	DocPtr target = docOf(document);
+	DocPtr target = writableDocOf(document);
 	checkOpen(source);
 	static const PageCopyOptionsObject defaults;
 	const PageCopyOptionsObject& o = options ? get<PageCopyOptionsObject>(options, "options") : defaults;

@@ -25,6 +25,8 @@ std::string streamBytes(QPDFObjectHandle stream);
 int conformanceOf(const DocPtr& doc);
 // Fails with Conformance if the document's PDF version is below major.minor (0x1400 = 1.4).
 void requireVersion(const DocPtr& doc, int version, const char* what);
+// The document of a handle that pages are created or copied in; fails with IllegalArgument unless it was created.
+DocPtr writableDocOf(void* documentHandle);
 
 // The PDF/A part and level (1 B, 2 A, 3 U) an XMP packet claims, 0 if none (metadata.cpp).
 int pdfaOf(const std::string& xmp);

@@ -269,6 +269,14 @@ void requireVersion(const DocPtr& doc, int version, const char* what)
 	if ((conformanceOf(doc) & 0xFF00) < version)
 		fail(Conformance, std::string(what) + " needs PDF " + versionOf(version) + " or later.");
 }
+
+DocPtr writableDocOf(void* documentHandle)
+{
+	DocPtr doc = docOf(documentHandle);
+	if (!doc->output)
+		fail(IllegalArgument, "The document was opened, not created: it is not writable.");
+	return doc;
+}
 } // namespace ptx
 
 // ---- Document
@@ -469,7 +477,7 @@ PTX_API int32_t PtxPdf_PageList_AddRange(void* handle, void* otherHandle)
 PTX_API void* PtxPdf_Page_Create(void* document, const Size* size)
 {
 	return guard<void*>(nullptr, [&]() -> void* {
-		DocPtr doc = docOf(document);
+		DocPtr doc = writableDocOf(document);
 		if (!size || size->width <= 0 || size->height <= 0)
 			fail(IllegalArgument, "The page size must be positive.");
 		QPDFObjectHandle page = QPDFObjectHandle::newDictionary();
