@@ -144,6 +144,17 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 			}
 		}
 
+		[Fact]
+		public void TextOfAPageCopiedIntoADocumentBeingCreatedExtracts()
+		{
+			using (Document source = OpenElements())
+			using (Document target = Document.Create(new MemoryStream(), null, null))
+			{
+				Page copy = Page.Copy(target, source.Pages[0], null);
+				Assert.Equal(new[] { "Hi €", "Жαβ", "Ä€" }, Elements(copy.Content).OfType<TextElement>().Select(TextOf));
+			}
+		}
+
 		// Needs the content area's ContentGenerator.
 		[Fact]
 		public void AppendedElementsShowInAnotherDocumentWithTheirResources()

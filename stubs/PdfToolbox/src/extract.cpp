@@ -291,7 +291,7 @@ Font::Font(QPDFObjectHandle dict)
 	std::string baseName = base.isName() ? base.getName() : "/StandardEncoding";
 	for (int code = 0; code < 256; ++code)
 		text[code] = baseEncodingText(baseName, code);
-	QPDFObjectHandle differences = encoding.getKeyIfDict("/Differences");
+	QPDFObjectHandle differences = encoding.isDictionary() ? encoding.getKey("/Differences") : QPDFObjectHandle::newNull();
 	int code = 0;
 	for (size_t i = 0; differences.isArray() && i < size_t(differences.getArrayNItems()); ++i)
 	{
