@@ -218,6 +218,41 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 		}
 
 		[Fact]
+		public void TextWrittenByTheTextGeneratorExtractsAndCopiesBeforeItsDocumentIsWritten()
+		{
+			double width = 0;
+			byte[] pdf = TestPdf.Create(target =>
+			{
+				using (Document doc = Document.Create(new MemoryStream(), null, null))
+				{
+					Page page = Page.Create(doc, new Size { Width = 200, Height = 100 });
+					Text text = Text.Create(doc);
+					using (var generator = new TextGenerator(text, Font.CreateFromSystem(doc, "DejaVu Sans", null, true), 12, new Point { X = 10, Y = 50 }))
+					{
+						generator.Show("Hello World");
+						width = generator.GetWidth("Hello World");
+					}
+					using (var content = new ContentGenerator(page.Content, false))
+						content.PaintText(text);
+					var element = (TextElement)Elements(page.Content).Single();
+					Assert.Equal("Hello World", TextOf(element));
+					Assert.Equal(width, element.Sum(g => g.Width), 2);
+					Page copy = Page.Create(target, page.Size);
+					using (var content = new ContentGenerator(copy.Content, false))
+						content.AppendContentElement(ContentElement.Copy(target, element));
+					target.Pages.Add(copy);
+				}
+			});
+
+			using (Document doc = TestPdf.Open(pdf))
+			{
+				var copied = (TextElement)Elements(doc.Pages[0].Content).Single();
+				Assert.Equal("Hello World", TextOf(copied));
+				Assert.Equal(width, copied.Sum(g => g.Width), 2);
+			}
+		}
+
+		[Fact]
 		public void NullArgumentsAndClosedDocumentsAreRefused()
 		{
 			Assert.Throws<ArgumentNullException>(() => new ContentExtractor(null));

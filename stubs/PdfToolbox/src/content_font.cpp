@@ -1,6 +1,6 @@
 // Stand-in for the native PdfToolbox library: fonts from the system (fontconfig) or a font file
 // (FreeType), their metrics, and their PDF dictionaries: Type0 with Identity-H over a CIDFontType2
-// whose CIDs are glyph ids, with /W and /ToUnicode made at write time from the glyphs text used.
+// whose CIDs are glyph ids, with /W and /ToUnicode made from the glyphs text used as text uses them.
 #include "content_shared.h"
 
 #include <fontconfig/fontconfig.h>
@@ -16,6 +16,11 @@
 #include <iterator>
 
 using namespace ptx;
+
+namespace
+{
+void writeGlyphs(FontData& f);
+}
 
 namespace ptx
 {
@@ -53,6 +58,7 @@ struct FontData
 std::vector<ShapedGlyph> shapeText(FontData& font, const std::u16string& text, bool record)
 {
 	std::vector<ShapedGlyph> glyphs;
+	size_t known = font.used.size();
 	for (size_t i = 0; i < text.size(); ++i)
 	{
 		char32_t c = text[i];
@@ -63,6 +69,8 @@ std::vector<ShapedGlyph> shapeText(FontData& font, const std::u16string& text, b
 		if (record)
 			font.used.emplace(id, c);
 	}
+	if (font.used.size() > known)
+		writeGlyphs(font);
 	return glyphs;
 }
 
@@ -113,7 +121,7 @@ double italicAngle(const FontData& f)
 }
 
 // The /W widths and the /ToUnicode CMap of the glyphs that text has shown.
-void writeGlyphs(Doc& doc, FontData& f)
+void writeGlyphs(FontData& f)
 {
 	if (f.used.empty())
 		return;
@@ -141,7 +149,7 @@ void writeGlyphs(Doc& doc, FontData& f)
 					   "/CMapName /Adobe-Identity-UCS def\n/CMapType 2 def\n"
 					   "1 begincodespacerange\n<0000> <FFFF>\nendcodespacerange\n" +
 		map + "endbfchar\nendcmap\nCMapName currentdict /CMap defineresource pop\nend\nend\n";
-	f.type0.replaceKey("/ToUnicode", QPDFObjectHandle::newStream(&doc.q(), cmap));
+	f.type0.replaceKey("/ToUnicode", QPDFObjectHandle::newStream(f.type0.getOwningQPDF(), cmap));
 }
 
 void* newFont(const DocPtr& doc, std::string bytes, long index, bool embedded)
@@ -187,7 +195,6 @@ void* newFont(const DocPtr& doc, std::string bytes, long index, bool embedded)
 	f->type0.replaceKey("/BaseFont", QPDFObjectHandle::newName(name));
 	f->type0.replaceKey("/DescendantFonts", QPDFObjectHandle::newArray({f->cidFont}));
 	FontData* data = f.get();
-	doc->beforeWrite.push_back([f](Doc& d) { writeGlyphs(d, *f); });
 	return new FontObject(doc, data->type0, f);
 }
 

@@ -41,7 +41,7 @@ struct ShapedGlyph
 	char32_t character;
 };
 // The glyphs of a text in a font; fails with IllegalArgument for a character the font lacks.
-// With record set, the glyphs go into the font's /W and /ToUnicode when the document is written.
+// With record set, the glyphs go into the font's /W and /ToUnicode.
 std::vector<ShapedGlyph> shapeText(FontData& font, const std::u16string& text, bool record);
 // The font's line spacing at font size 1.
 double fontLeading(const FontData& font);
