@@ -252,6 +252,56 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 			}
 		}
 
+		// Needs the content area's ContentGenerator, PathGenerator and Group.
+		[Fact]
+		public void ElementsCopiedOneByOneKeepTheClipsAndGroupBoxesTheyWerePaintedIn()
+		{
+			Pdf.Content.Path Square(double low, double high)
+			{
+				var path = new Pdf.Content.Path();
+				using (var generator = new PathGenerator(path))
+				{
+					generator.MoveTo(new Point { X = low, Y = low });
+					generator.LineTo(new Point { X = high, Y = low });
+					generator.LineTo(new Point { X = high, Y = high });
+					generator.LineTo(new Point { X = low, Y = high });
+				}
+				return path;
+			}
+			var size = new Size { Width = 100, Height = 100 };
+			byte[] source = TestPdf.Create(doc =>
+			{
+				Page page = Page.Create(doc, size);
+				var blue = new Fill(Paint.Create(doc, ColorSpace.CreateProcessColorSpace(doc, ProcessColorSpaceType.Rgb), new[] { 0.0, 0, 1 }, null));
+				Group group = Group.Create(doc, new Size { Width = 10, Height = 10 });
+				using (var generator = new ContentGenerator(group.Content, false))
+					generator.PaintPath(Square(0, 50), blue, null);
+				using (var generator = new ContentGenerator(page.Content, false))
+				{
+					generator.Save();
+					generator.ClipWithPath(Square(20, 40), InsideRule.NonZeroWindingNumber);
+					generator.PaintPath(Square(0, 100), blue, null);
+					generator.Restore();
+					generator.PaintGroup(group, new Rectangle { Left = 70, Bottom = 70, Right = 80, Top = 80 }, null);
+				}
+				doc.Pages.Add(page);
+			});
+			byte[] copy;
+			using (Document doc = TestPdf.Open(source))
+				copy = TestPdf.Create(target =>
+				{
+					Page page = Page.Create(target, size);
+					using (var generator = new ContentGenerator(page.Content, false))
+						foreach (ContentElement element in Elements(doc.Pages[0].Content, UngroupingSelection.All))
+							generator.AppendContentElement(ContentElement.Copy(target, element));
+					target.Pages.Add(page);
+				});
+
+			string rendered = TestPdf.Tool("pdftoppm", source, "-gray", "FILE");
+			Assert.StartsWith("P5", rendered);
+			Assert.Equal(rendered, TestPdf.Tool("pdftoppm", copy, "-gray", "FILE"));
+		}
+
 		[Fact]
 		public void NullArgumentsAndClosedDocumentsAreRefused()
 		{

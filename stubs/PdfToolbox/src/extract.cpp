@@ -426,6 +426,7 @@ struct State
 	bool softMask = false;
 	bool clipped = false;
 	QPDFObjectHandle::Rectangle clip; // in page space
+	std::string clipOps; // the clipping paths, each between the CTM it was set with and its inverse, in page space
 	std::shared_ptr<Font> font;
 	QPDFObjectHandle fontDict;
 	double fontSize = 0, charSpacing = 0, wordSpacing = 0, horizontalScaling = 100, leading = 0, rise = 0;
@@ -538,6 +539,8 @@ private:
 			out += colourOps(e, state.fill, "cs ", "scn ");
 		if (stroke)
 			out += colourOps(e, state.stroke, "CS ", "SCN ");
+		if (!state.clipOps.empty())
+			out += matrixText(inverse(state.ctm)) + " cm " + state.clipOps + matrixText(state.ctm) + " cm ";
 		return out;
 	}
 
@@ -616,8 +619,9 @@ private:
 		hasPathBox = true;
 	}
 
-	void clipTo(QPDFObjectHandle::Rectangle box)
+	void clipTo(QPDFObjectHandle::Rectangle box, const std::string& path)
 	{
+		state.clipOps += matrixText(state.ctm) + " cm " + path + "n " + matrixText(inverse(state.ctm)) + " cm ";
 		box = state.ctm.transformRectangle(box);
 		if (state.clipped)
 			box = QPDFObjectHandle::Rectangle(std::max(box.llx, state.clip.llx), std::max(box.lly, state.clip.lly),
@@ -628,8 +632,6 @@ private:
 
 	void paintPath(const std::string& op)
 	{
-		if (pendingClip && hasPathBox)
-			clipTo(pathBox);
 		if (op != "n" && hasPathBox)
 		{
 			bool stroke = op == "S" || op == "s" || op == "B" || op == "B*" || op == "b" || op == "b*";
@@ -637,6 +639,8 @@ private:
 			ElementPtr e = add(KindPath, pathBox);
 			e->ops = stateOps(*e, fill, stroke) + pathOps + op;
 		}
+		if (pendingClip && hasPathBox)
+			clipTo(pathBox, pathOps);
 		pathOps.clear();
 		hasPathBox = pendingClip = false;
 	}
@@ -723,7 +727,8 @@ private:
 		outerSaved.swap(saved);
 		QPDFObjectHandle outerResources = resources;
 		state.ctm.concat(matrix);
-		clipTo(rectangleOf(form.getDict().getKey("/BBox")));
+		QPDFObjectHandle::Rectangle b = rectangleOf(form.getDict().getKey("/BBox"));
+		clipTo(b, num(b.llx) + " " + num(b.lly) + " " + num(b.urx - b.llx) + " " + num(b.ury - b.lly) + " re W ");
 		if (form.getDict().getKey("/Resources").isDictionary())
 			resources = form.getDict().getKey("/Resources");
 		openForms.insert(form.getObjGen());
@@ -795,7 +800,7 @@ private:
 					addPathPoint(n(o, i), n(o, i + 1));
 		}
 		else if (op == "W" || op == "W*")
-			pendingClip = true;
+			pendingClip = true, pathOps += op + " ";
 		else if (op == "S" || op == "s" || op == "f" || op == "F" || op == "f*" || op == "B" || op == "B*" || op == "b" ||
 			op == "b*" || op == "n")
 			paintPath(op);
