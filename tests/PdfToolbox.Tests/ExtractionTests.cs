@@ -144,6 +144,17 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 			}
 		}
 
+		[Fact]
+		public void TextOfAPageCopiedIntoADocumentBeingCreatedExtracts()
+		{
+			using (Document source = OpenElements())
+			using (Document target = Document.Create(new MemoryStream(), null, null))
+			{
+				Page copy = Page.Copy(target, source.Pages[0], null);
+				Assert.Equal(new[] { "Hi €", "Жαβ", "Ä€" }, Elements(copy.Content).OfType<TextElement>().Select(TextOf));
+			}
+		}
+
 		// Needs the content area's ContentGenerator.
 		[Fact]
 		public void AppendedElementsShowInAnotherDocumentWithTheirResources()
@@ -204,6 +215,91 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 				Assert.Equal(width, glyphs.Sum(g => g.Width), 2);
 				Assert.Equal(glyphs[0].Position.X + width - glyphs[4].Width, glyphs[4].Position.X, 2);
 			}
+		}
+
+		[Fact]
+		public void TextWrittenByTheTextGeneratorExtractsAndCopiesBeforeItsDocumentIsWritten()
+		{
+			double width = 0;
+			byte[] pdf = TestPdf.Create(target =>
+			{
+				using (Document doc = Document.Create(new MemoryStream(), null, null))
+				{
+					Page page = Page.Create(doc, new Size { Width = 200, Height = 100 });
+					Text text = Text.Create(doc);
+					using (var generator = new TextGenerator(text, Font.CreateFromSystem(doc, "DejaVu Sans", null, true), 12, new Point { X = 10, Y = 50 }))
+					{
+						generator.Show("Hello World");
+						width = generator.GetWidth("Hello World");
+					}
+					using (var content = new ContentGenerator(page.Content, false))
+						content.PaintText(text);
+					var element = (TextElement)Elements(page.Content).Single();
+					Assert.Equal("Hello World", TextOf(element));
+					Assert.Equal(width, element.Sum(g => g.Width), 2);
+					Page copy = Page.Create(target, page.Size);
+					using (var content = new ContentGenerator(copy.Content, false))
+						content.AppendContentElement(ContentElement.Copy(target, element));
+					target.Pages.Add(copy);
+				}
+			});
+
+			using (Document doc = TestPdf.Open(pdf))
+			{
+				var copied = (TextElement)Elements(doc.Pages[0].Content).Single();
+				Assert.Equal("Hello World", TextOf(copied));
+				Assert.Equal(width, copied.Sum(g => g.Width), 2);
+			}
+		}
+
+		// Needs the content area's ContentGenerator, PathGenerator and Group.
+		[Fact]
+		public void ElementsCopiedOneByOneKeepTheClipsAndGroupBoxesTheyWerePaintedIn()
+		{
+			Pdf.Content.Path Square(double low, double high)
+			{
+				var path = new Pdf.Content.Path();
+				using (var generator = new PathGenerator(path))
+				{
+					generator.MoveTo(new Point { X = low, Y = low });
+					generator.LineTo(new Point { X = high, Y = low });
+					generator.LineTo(new Point { X = high, Y = high });
+					generator.LineTo(new Point { X = low, Y = high });
+				}
+				return path;
+			}
+			var size = new Size { Width = 100, Height = 100 };
+			byte[] source = TestPdf.Create(doc =>
+			{
+				Page page = Page.Create(doc, size);
+				var blue = new Fill(Paint.Create(doc, ColorSpace.CreateProcessColorSpace(doc, ProcessColorSpaceType.Rgb), new[] { 0.0, 0, 1 }, null));
+				Group group = Group.Create(doc, new Size { Width = 10, Height = 10 });
+				using (var generator = new ContentGenerator(group.Content, false))
+					generator.PaintPath(Square(0, 50), blue, null);
+				using (var generator = new ContentGenerator(page.Content, false))
+				{
+					generator.Save();
+					generator.ClipWithPath(Square(20, 40), InsideRule.NonZeroWindingNumber);
+					generator.PaintPath(Square(0, 100), blue, null);
+					generator.Restore();
+					generator.PaintGroup(group, new Rectangle { Left = 70, Bottom = 70, Right = 80, Top = 80 }, null);
+				}
+				doc.Pages.Add(page);
+			});
+			byte[] copy;
+			using (Document doc = TestPdf.Open(source))
+				copy = TestPdf.Create(target =>
+				{
+					Page page = Page.Create(target, size);
+					using (var generator = new ContentGenerator(page.Content, false))
+						foreach (ContentElement element in Elements(doc.Pages[0].Content, UngroupingSelection.All))
+							generator.AppendContentElement(ContentElement.Copy(target, element));
+					target.Pages.Add(page);
+				});
+
+			string rendered = TestPdf.Tool("pdftoppm", source, "-gray", "FILE");
+			Assert.StartsWith("P5", rendered);
+			Assert.Equal(rendered, TestPdf.Tool("pdftoppm", copy, "-gray", "FILE"));
 		}
 
 		[Fact]
