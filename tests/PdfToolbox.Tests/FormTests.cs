@@ -210,6 +210,32 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 		}
 
 		[Fact]
+		public void ChoiceFieldsShowTheDisplayTextsOfTheirItems()
+		{
+			byte[] pdf = CreateForm(doc =>
+			{
+				var combo = ComboBox.Create(doc);
+				combo.AddNewItem("Basel").ExportName = "BS";
+				combo.AddNewItem("Genf").ExportName = "GE";
+				combo.ChosenItem = combo.Items[0];
+				var list = ListBox.Create(doc);
+				list.AddNewWidget(new Rectangle { Left = 200, Bottom = 300, Right = 300, Top = 360 });
+				list.AllowMultiSelect = true;
+				foreach (string name in new[] { "Red", "Green", "Blue" })
+					list.AddNewItem(name).ExportName = name.Substring(0, 1).ToLower();
+				list.ChosenItems.Add(list.Items[0]);
+				list.ChosenItems.Add(list.Items[2]);
+				return new Dictionary<string, Field> { ["combo"] = combo, ["list"] = list };
+			});
+
+			string qdf = TestPdf.Qdf(pdf);
+			foreach (string shown in new[] { "(Basel) Tj", "(Red) Tj", "(Green) Tj", "(Blue) Tj" })
+				Assert.Contains(shown, qdf);
+			Assert.DoesNotContain("(BS) Tj", qdf);
+			Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(qdf, " re f").Count);
+		}
+
+		[Fact]
 		public void NullChosenButtonAndCheckedFalseClearTheValues()
 		{
 			byte[] pdf = CreateForm(doc =>

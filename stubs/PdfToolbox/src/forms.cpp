@@ -4,6 +4,7 @@
 
 #include <qpdf/QPDFAnnotationObjectHelper.hh>
 #include <qpdf/QPDFFormFieldObjectHelper.hh>
+#include <qpdf/QUtil.hh>
 
 #include <algorithm>
 #include <cstdlib>
@@ -158,7 +159,9 @@ void* createField(void* document, const std::string& dictionary)
 	});
 }
 
-// Regenerates the appearances of a text or choice field's widgets through qpdf; a password gets none.
+void setChoiceAppearance(Doc& doc, QPDFObjectHandle field, QPDFObjectHandle widget);
+
+// Regenerates the appearances of a text field's widgets through qpdf (a password gets none) and of a choice field's.
 void refreshAppearances(Doc& doc, QPDFObjectHandle field)
 {
 	std::string ft = fieldType(field);
@@ -169,7 +172,9 @@ void refreshAppearances(Doc& doc, QPDFObjectHandle field)
 	{
 		widget.removeKey("/AP");
 		QPDFAnnotationObjectHelper annotation(widget);
-		if (!(flagsOf(field) & FfPassword))
+		if (ft == "/Ch")
+			setChoiceAppearance(doc, field, widget);
+		else if (!(flagsOf(field) & FfPassword))
 			QPDFFormFieldObjectHelper(widget).generateAppearance(annotation);
 	}
 }
@@ -633,6 +638,59 @@ std::vector<std::string> appearanceTokens(const std::string& da, int* sizeAt)
 		if (tokens[i] == "Tf")
 			*sizeAt = int(i) - 1;
 	return tokens;
+}
+
+// Draws a choice field's widget in the default appearance's font and size (0 drawn at 11, as qpdf does): a combo box
+// shows its chosen item's display text (or its typed value), a list box its items' display texts one a row, the chosen
+// ones highlighted.
+void setChoiceAppearance(Doc& doc, QPDFObjectHandle field, QPDFObjectHandle widget)
+{
+	int at;
+	auto tokens = appearanceTokens(defaultAppearance(doc, widget), &at);
+	if (at < 0)
+	{
+		tokens.insert(tokens.begin(), {"/Helv", "0", "Tf"});
+		at = 1;
+	}
+	double size = std::atof(tokens[size_t(at)].c_str());
+	if (size <= 0)
+		size = 11;
+	tokens[size_t(at)] = number(size);
+	std::string da;
+	for (auto& token : tokens)
+		da += token + " ";
+	Rectangle r = toRectangle(widget.getKey("/Rect"));
+	double w = r.right - r.left, h = r.top - r.bottom, row = 1.2 * size, top = h;
+	auto chosen = chosenIndices(field);
+	std::vector<std::string> lines;
+	std::string highlights;
+	if (flagsOf(field) & FfCombo)
+	{
+		QPDFObjectHandle v = inherited(field, "/V");
+		lines.push_back(!chosen.empty() ? option(field, chosen[0]).second : v.isString() ? textOf(v) : "");
+		top = (h + row) / 2;
+	}
+	else
+		for (int i = 0; i < optionCount(field); ++i)
+		{
+			lines.push_back(option(field, i).second);
+			if (std::find(chosen.begin(), chosen.end(), i) != chosen.end())
+				highlights += "0 " + number(h - (i + 1) * row) + " " + number(w) + " " + number(row) + " re f\n";
+		}
+	std::string content = "/Tx BMC\nq\n0 0 " + number(w) + " " + number(h) + " re W n\n";
+	if (!highlights.empty())
+		content += "q 0.6 0.75 0.85 rg\n" + highlights + "Q\n";
+	content += "BT\n" + da + "\n";
+	for (size_t i = 0; i < lines.size(); ++i)
+		content += (i ? "0 " + number(-row) : "2 " + number(top - size)) + " Td " +
+			QPDFObjectHandle::newString(QUtil::utf8_to_win_ansi(lines[i])).unparse() + " Tj\n";
+	QPDFObjectHandle form = doc.q().newStream(content + "ET\nQ\nEMC\n"), fonts = QPDFObjectHandle::newDictionary();
+	fonts.replaceKey(tokens[size_t(at) - 1], acroForm(doc).getKey("/DR").getKey("/Font").getKey(tokens[size_t(at) - 1]));
+	form.getDict().replaceKey("/Type", QPDFObjectHandle::newName("/XObject"));
+	form.getDict().replaceKey("/Subtype", QPDFObjectHandle::newName("/Form"));
+	form.getDict().replaceKey("/BBox", rectangleArray(Rectangle{0, 0, w, h}));
+	form.getDict().replaceKey("/Resources", QPDFObjectHandle::newDictionary({{"/Font", fonts}}));
+	widget.replaceKey("/AP", QPDFObjectHandle::newDictionary({{"/N", form}}));
 }
 
 // ---- copying: a field node and its kids, without the page (/P) and parent links.
