@@ -210,6 +210,44 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 			Assert.Contains("60 0 0 40 10 10 cm", TestPdf.Qdf(pdf));
 		}
 
+		/// <summary>A PNG chunk: length, type, data and CRC.</summary>
+		private static byte[] PngChunk(string type, params byte[] data)
+		{
+			byte[] body = System.Text.Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
+			uint crc = 0xFFFFFFFF;
+			foreach (byte b in body)
+			{
+				crc ^= b;
+				for (int k = 0; k < 8; k++)
+					crc = (crc >> 1) ^ (0xEDB88320 & (0 - (crc & 1)));
+			}
+			return BitConverter.GetBytes(data.Length).Reverse().Concat(body).Concat(BitConverter.GetBytes(~crc).Reverse()).ToArray();
+		}
+
+		[Fact]
+		public void PaletteImageMaskIsTheSameAsTheGrayOne()
+		{
+			// content_mask.png (1-bit gray) made a 1-bit palette PNG: colour type 3 and a black and white palette.
+			byte[] gray = File.ReadAllBytes(TestPdf.DataPath("content_mask.png"));
+			byte[] header = gray.Skip(16).Take(13).ToArray();
+			header[9] = 3;
+			byte[] palette = gray.Take(8).Concat(PngChunk("IHDR", header)).Concat(PngChunk("PLTE", 0, 0, 0, 255, 255, 255))
+				.Concat(gray.Skip(33)).ToArray();
+			byte[] pdf = DrawPage((doc, generator) =>
+			{
+				foreach (byte[] png in new[] { gray, palette })
+					generator.PaintImageMask(ImageMask.Create(doc, new MemoryStream(png)),
+						new Rectangle { Left = 10, Bottom = 10, Right = 110, Top = 30 }, Rgb(doc, 0, 0, 1));
+			});
+
+			string json = TestPdf.Tool("qpdf", pdf, "--json", "--json-key=qpdf", "--json-stream-data=inline", "FILE");
+			string[] masks = System.Text.Json.JsonDocument.Parse(json).RootElement.GetProperty("qpdf")[1].EnumerateObject()
+				.Where(o => o.Value.TryGetProperty("stream", out var s) && s.GetProperty("dict").TryGetProperty("/ImageMask", out _))
+				.Select(o => o.Value.GetProperty("stream").GetProperty("data").GetString()).ToArray();
+			Assert.Equal(2, masks.Length);
+			Assert.Equal(masks[0], masks[1]);
+		}
+
 		[Fact]
 		public void UnsuitableImagesAreRefused()
 		{

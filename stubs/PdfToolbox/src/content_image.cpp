@@ -86,14 +86,14 @@ std::string packBits(const std::string& gray, int width, int height)
 	return out;
 }
 
-// Decodes a PNG to 8-bit gray or RGB samples and 8-bit alpha.
-Raster decodePng(const std::string& data)
+// Decodes a PNG to 8-bit gray (always when gray is set) or RGB samples and 8-bit alpha.
+Raster decodePng(const std::string& data, bool gray = false)
 {
 	png_image image{};
 	image.version = PNG_IMAGE_VERSION;
 	if (!png_image_begin_read_from_memory(&image, data.data(), data.size()))
 		fail(Corrupt, std::string("The PNG image cannot be read: ") + image.message);
-	bool colour = image.format & PNG_FORMAT_FLAG_COLOR, alpha = image.format & PNG_FORMAT_FLAG_ALPHA;
+	bool colour = !gray && (image.format & PNG_FORMAT_FLAG_COLOR), alpha = image.format & PNG_FORMAT_FLAG_ALPHA;
 	image.format = colour ? (alpha ? PNG_FORMAT_RGBA : PNG_FORMAT_RGB) : (alpha ? PNG_FORMAT_GA : PNG_FORMAT_GRAY);
 	Raster r;
 	r.width = int(image.width);
@@ -185,7 +185,7 @@ PTX_API void* PtxPdfContent_Image_Create(void* document, const StreamDescriptor*
 PTX_API void* PtxPdfContent_ImageMask_Create(void* document, const StreamDescriptor* stream)
 {
 	return create(document, stream, [](QPDF& q, const std::string& data) {
-		Raster r = isOneBitPng(data, true) ? decodePng(data) : Raster();
+		Raster r = isOneBitPng(data, true) ? decodePng(data, true) : Raster();
 		if (r.samples.empty() || !r.alpha.empty())
 			fail(IllegalArgument, "An image mask needs an opaque 1-bit image.");
 		QPDFObjectHandle mask = imageStream(q, r.width, r.height, 1, packBits(r.samples, r.width, r.height));
