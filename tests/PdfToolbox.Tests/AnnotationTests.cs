@@ -10,6 +10,8 @@ using TalvoDor.BraviRen.PdfToolbox.Internal;
 using TalvoDor.BraviRen.PdfToolbox.Pdf;
 using TalvoDor.BraviRen.PdfToolbox.Pdf.Annotations;
 using TalvoDor.BraviRen.PdfToolbox.Pdf.Content;
+using TalvoDor.BraviRen.PdfToolbox.Pdf.Forms;
+using TalvoDor.BraviRen.PdfToolbox.Pdf.Navigation;
 using Xunit;
 using Path = TalvoDor.BraviRen.PdfToolbox.Pdf.Content.Path;
 
@@ -75,13 +77,37 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 				Type[] expected = { typeof(StickyNote), typeof(Annotation), typeof(StickyNote), typeof(FileAttachment), typeof(Stamp),
 					typeof(TextStamp), typeof(CustomStamp), typeof(FreeText), typeof(LineAnnotation), typeof(InkAnnotation),
 					typeof(PolyLineAnnotation), typeof(PolygonAnnotation), typeof(RectangleAnnotation), typeof(EllipseAnnotation),
-					typeof(Highlight), typeof(Underline), typeof(StrikeThrough), typeof(Squiggly), typeof(TextInsert), typeof(MarkupAnnotation) };
+					typeof(Highlight), typeof(Underline), typeof(StrikeThrough), typeof(Squiggly), typeof(TextInsert), typeof(MarkupAnnotation),
+					typeof(Annotation), typeof(Annotation) };
 				Assert.Equal(expected, list.Select(a => a.GetType()));
 				Assert.Equal(expected.Length, list.Count);
 				Assert.Equal(8, list.IndexOf(list[8]));
 				Assert.Contains(list[19], list);
 				Assert.True(list[0].Equals(list[0]));
 				Assert.False(list[0].Equals(list[2]));
+			}
+		}
+
+		[Fact]
+		public void LinksAndWidgetsAreListedInPageOrderAsBaseAnnotations()
+		{
+			var box = new Rectangle { Left = 10, Bottom = 10, Right = 60, Top = 30 };
+			byte[] pdf = TestPdf.Create(doc =>
+			{
+				Page page = NewPage(doc);
+				page.Links.Add(WebLink.Create(doc, box, "https://example.org"));
+				page.Annotations.Add(RectangleAnnotation.Create(doc, box, new Stroke(Rgb(doc, 0, 0, 0), 1), null));
+				var text = GeneralTextField.Create(doc);
+				page.Widgets.Add(text.AddNewWidget(box));
+				doc.FormFields.Add("text", text);
+			});
+
+			using (Document doc = TestPdf.Open(pdf))
+			{
+				AnnotationList list = doc.Pages[0].Annotations;
+				Assert.Equal(new[] { typeof(Annotation), typeof(RectangleAnnotation), typeof(Annotation) }, list.Select(a => a.GetType()));
+				Assert.True(list[0].Equals(doc.Pages[0].Links[0]));
+				Assert.True(list[2].Equals(doc.Pages[0].Widgets[0]));
 			}
 		}
 

@@ -10,7 +10,7 @@ using namespace ptx;
 
 namespace
 {
-// Page.Annotations: a live view of the page's /Annots without its links and widgets.
+// Page.Annotations: a live view of the page's /Annots.
 struct AnnotationListObject : Object
 {
 	DocPtr doc;
@@ -183,17 +183,14 @@ bool onPage(QPDFObjectHandle annot, QPDFObjectHandle page)
 	return false;
 }
 
-// The annotations Page.Annotations shows: all but links (page.Links) and widgets (page.Widgets).
+// The annotations Page.Annotations shows: every one on the page, links (page.Links) and widgets (page.Widgets) too.
 std::vector<QPDFObjectHandle> listed(const AnnotationListObject& list)
 {
 	checkOpen(list.doc);
 	std::vector<QPDFObjectHandle> out;
 	for (auto& a : annotsOf(list.page))
-	{
-		std::string subtype = a.isDictionary() ? nameOf(a.getKey("/Subtype")) : "/Link";
-		if (subtype != "/Link" && subtype != "/Widget")
+		if (a.isDictionary())
 			out.push_back(a);
-	}
 	return out;
 }
 
