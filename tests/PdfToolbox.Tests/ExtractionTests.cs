@@ -28,6 +28,21 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 			return string.Concat(element.Select(g => g.Text));
 		}
 
+		// Shows the string in DejaVu Sans at 12 pt from (10, 50) on the page; returns its width.
+		private static double ShowText(Document doc, Page page, string shown)
+		{
+			Text text = Text.Create(doc);
+			double width;
+			using (var generator = new TextGenerator(text, Font.CreateFromSystem(doc, "DejaVu Sans", null, true), 12, new Point { X = 10, Y = 50 }))
+			{
+				generator.Show(shown);
+				width = generator.GetWidth(shown);
+			}
+			using (var content = new ContentGenerator(page.Content, false))
+				content.PaintText(text);
+			return width;
+		}
+
 		private static void AssertBox(double left, double bottom, double right, double top, Rectangle box)
 		{
 			Assert.Equal(new[] { left, bottom, right, top }, new[] { box.Left, box.Bottom, box.Right, box.Top }.Select(v => Math.Round(v, 3)));
@@ -196,14 +211,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 			byte[] pdf = TestPdf.Create(doc =>
 			{
 				Page page = Page.Create(doc, new Size { Width = 200, Height = 100 });
-				Text text = Text.Create(doc);
-				using (var generator = new TextGenerator(text, Font.CreateFromSystem(doc, "DejaVu Sans", null, true), 12, new Point { X = 10, Y = 50 }))
-				{
-					generator.Show("Grüße");
-					width = generator.GetWidth("Grüße");
-				}
-				using (var content = new ContentGenerator(page.Content, false))
-					content.PaintText(text);
+				width = ShowText(doc, page, "Grüße");
 				doc.Pages.Add(page);
 			});
 
@@ -226,14 +234,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 				using (Document doc = Document.Create(new MemoryStream(), null, null))
 				{
 					Page page = Page.Create(doc, new Size { Width = 200, Height = 100 });
-					Text text = Text.Create(doc);
-					using (var generator = new TextGenerator(text, Font.CreateFromSystem(doc, "DejaVu Sans", null, true), 12, new Point { X = 10, Y = 50 }))
-					{
-						generator.Show("Hello World");
-						width = generator.GetWidth("Hello World");
-					}
-					using (var content = new ContentGenerator(page.Content, false))
-						content.PaintText(text);
+					width = ShowText(doc, page, "Hello World");
 					var element = (TextElement)Elements(page.Content).Single();
 					Assert.Equal("Hello World", TextOf(element));
 					Assert.Equal(width, element.Sum(g => g.Width), 2);
