@@ -606,7 +606,7 @@ PTX_API void* PtxPdfNav_Link_Copy(void* targetDocument, void* linkHandle)
 		QPDFObjectHandle copy = copyForeign(doc, link.doc, link.oh);
 		copy.removeKey("/P");
 		QPDFObjectHandle dest = destinationIn(copy);
-		if (dest.isArray() && dest.getArrayNItems() > 0)
+		if (dest.isArray() && dest.getArrayNItems() > 0 && dest.getArrayItem(0).isNull()) // a page that qpdf does not copy
 			dest.setArrayItem(0, copiedPage(doc, link.doc->q(), destinationIn(link.oh).getArrayItem(0)));
 		QPDFObjectHandle action = copy.getKey("/A");
 		if (action.isDictionary() && action.getKey("/S").isNameAndEquals("/GoToE"))
