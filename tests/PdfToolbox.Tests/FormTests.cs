@@ -59,6 +59,8 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 				Assert.False(fields.ContainsKey("sig1"));
 				Assert.True(fields.TryGetValue("ok", out FieldNode ok));
 				Assert.False(fields.TryGetValue("nothing", out _));
+				Assert.True(fields.Contains(new KeyValuePair<string, FieldNode>("ok", ok)));
+				Assert.False(fields.Contains(new KeyValuePair<string, FieldNode>("nothing", ok)));
 
 				var name = Assert.IsType<GeneralTextField>(fields.Lookup("person.name"));
 				Assert.Equal(("Full name", "fullName", "Ada"), (name.DisplayName, name.ExportName, name.Text));

@@ -72,7 +72,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Pdf.Forms
 
 		bool ICollection<KeyValuePair<string, FieldNode>>.Contains(KeyValuePair<string, FieldNode> item)
 		{
-			return this[item.Key]!.Equals(item.Value);
+			return TryGetValue(item.Key, out FieldNode? value) && value!.Equals(item.Value);
 		}
 
 		void ICollection<KeyValuePair<string, FieldNode>>.CopyTo(KeyValuePair<string, FieldNode>[] array, int arrayIndex)
