@@ -27,7 +27,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Pdf.Forms
 		}
 
 
-		public bool IsReadOnly { get; set; } = true;
+		public bool IsReadOnly { get { return true; } }
 
 		public IEnumerator<SignatureField> GetEnumerator()
 		{

@@ -105,7 +105,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Pdf.Annotations
       /// Gets a flag indicating whether this is a read-only list. 
       /// This is true by default, as it is not possible to change the elements in a native list from the managed code.
       /// </summary>
-      public bool IsReadOnly { get; set; } = true;
+      public bool IsReadOnly { get { return true; } }
 
       bool ICollection<MarkupInfo>.Remove(MarkupInfo item)
       {
