@@ -103,7 +103,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Pdf.Annotations
 
       /// <summary>
       /// Gets a flag indicating whether this is a read-only list. 
-      /// This is true by default, as it is not possible to change the elements in a native list from the managed code.
+      /// This is always true, as it is not possible to change the elements in a native list from the managed code.
       /// </summary>
       public bool IsReadOnly { get { return true; } }
 
