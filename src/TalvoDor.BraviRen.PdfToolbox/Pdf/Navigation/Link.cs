@@ -9,7 +9,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Pdf.Navigation
     /// <summary> Represents a page link which associates a location in the page, or its active area, with a target.</summary>
     public class Link : Internal.NativeObject
     {
-        /// <summary> Gets the TableElement Quadrilateral object defining the links active ares</summary>
+        /// <summary> Gets the quadrilaterals defining the link's active area</summary>
         [DllImport("PdfToolbox", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode)]
         static extern IntPtr PtxPdfNav_Link_GetActiveArea(IntPtr handle);
 
@@ -54,7 +54,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Pdf.Navigation
             }
         }
 
-        /// <summary> Gets the TableElement Quadrilateral object defining the links active ares</summary>
+        /// <summary> Gets the quadrilaterals defining the link's active area</summary>
         public TalvoDor.BraviRen.PdfToolbox.Geometry.Real.QuadrilateralList ActiveArea
         {
             get

@@ -91,8 +91,16 @@ namespace TalvoDor.BraviRen.PdfToolbox.Pdf.Navigation
 				throw new ArgumentNullException("uri");
 			}
 			NativeBase.Init();
-			    var retVal = PtxPdfNav_WebLink_CreateFromQuadrilateralsW(targetDocument.Handle, activeArea.Handle, uri);
-			if (retVal == IntPtr.Zero)            {                NativeBase.ThrowLastError(true);            }            if (retVal == IntPtr.Zero)            {                return null;            }			return WebLink.CreateDynamicObject(retVal);
+			var retVal = PtxPdfNav_WebLink_CreateFromQuadrilateralsW(targetDocument.Handle, activeArea.Handle, uri);
+			if (retVal == IntPtr.Zero)
+			{
+				NativeBase.ThrowLastError(true);
+			}
+			if (retVal == IntPtr.Zero)
+			{
+				return null;
+			}
+			return WebLink.CreateDynamicObject(retVal);
 		}
 
 	}
