@@ -35,7 +35,7 @@ enum Flag
 	LockedContentsFlag = 512,
 };
 
-// Type codes of Annotation_GetType (see STANDIN.md).
+// Type codes of Annotation_GetType: the values of the C# AnnotationType enum, which Annotation.CreateDynamicObject switches on.
 enum Code
 {
 	BaseCode = 0,

@@ -52,8 +52,7 @@ std::string colorOperator(const Paint& paint, bool stroking)
 	std::string ops;
 	for (double c : paint.color)
 		ops += num(c) + " ";
-	const char* op = paint.color.size() == 1 ? "g" : paint.color.size() == 4 ? "k" : "rg";
-	std::string name = op;
+	std::string name = paint.color.size() == 1 ? "g" : paint.color.size() == 4 ? "k" : "rg";
 	if (stroking)
 		std::transform(name.begin(), name.end(), name.begin(), ::toupper);
 	return ops + name + "\n";
