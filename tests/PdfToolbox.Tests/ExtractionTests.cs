@@ -120,7 +120,6 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 			}
 		}
 
-		// Needs the content area's Image, ImageMask and Group getters.
 		[Fact]
 		public void ImagesAndGroupsReadThroughTheirObjects()
 		{
@@ -170,7 +169,6 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 			}
 		}
 
-		// Needs the content area's ContentGenerator.
 		[Fact]
 		public void AppendedElementsShowInAnotherDocumentWithTheirResources()
 		{
@@ -203,7 +201,6 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 			}
 		}
 
-		// Needs the content area's Font, Text and TextGenerator.
 		[Fact]
 		public void TextWrittenByTheTextGeneratorExtractsBackWithItsWidths()
 		{
@@ -253,7 +250,6 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 			}
 		}
 
-		// Needs the content area's ContentGenerator, PathGenerator and Group.
 		[Fact]
 		public void ElementsCopiedOneByOneKeepTheClipsAndGroupBoxesTheyWerePaintedIn()
 		{

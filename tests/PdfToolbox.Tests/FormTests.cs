@@ -51,9 +51,9 @@ namespace TalvoDor.BraviRen.PdfToolbox.Tests
 			using (Document doc = OpenSample())
 			{
 				FieldNodeMap fields = doc.FormFields;
-				Assert.Equal(new[] { "person", "ok", "agree", "size", "colors", "city" }, fields.Keys.Select(key => key));
+				Assert.Equal(new[] { "person", "ok", "agree", "size", "colors", "city" }, fields.Keys);
 				Assert.Equal(6, fields.Count);
-				Assert.Equal(fields.Keys.Select(key => key), fields.Select(entry => entry.Key));
+				Assert.Equal(fields.Keys, fields.Select(entry => entry.Key));
 				Assert.IsType<SubForm>(fields.Values.First());
 				Assert.True(fields.ContainsKey("agree"));
 				Assert.False(fields.ContainsKey("sig1"));
