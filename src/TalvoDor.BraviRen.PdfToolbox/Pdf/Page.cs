@@ -180,12 +180,12 @@ namespace TalvoDor.BraviRen.PdfToolbox.Pdf
     {
       get
       {
-        var annotations = PtxPdf_Page_GetLinks(Handle);
-        if (annotations == IntPtr.Zero)
+        var links = PtxPdf_Page_GetLinks(Handle);
+        if (links == IntPtr.Zero)
         {
           NativeBase.ThrowLastError(false);
         }
-        return LinkList.CreateDynamicObject(annotations);
+        return LinkList.CreateDynamicObject(links);
       }
     }
 
