@@ -9,8 +9,6 @@ namespace TalvoDor.BraviRen.PdfToolbox.Pdf.Forms
 {
 	public class FieldNodeMap : NativeObject, IDictionary<string, FieldNode>
 	{
-		const int ERR_KEY_NOT_FOUND = 5;
-
 		[DllImport("PdfToolbox", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode)]
 		static extern IntPtr PtxPdfForms_FieldNodeMap_LookupW(IntPtr handle, [MarshalAs(UnmanagedType.LPWStr)] string identifierPath);
 
@@ -234,7 +232,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Pdf.Forms
 		{
 			int it = PtxPdfForms_FieldNodeMap_GetW(this.Handle, key);
 
-			if (it == -1 && NativeBase.Ptx_GetLastError() != ERR_KEY_NOT_FOUND)
+			if (it == -1 && NativeBase.Ptx_GetLastError() != (int)ErrorCode.ItemNotFound)
 				NativeBase.ThrowLastError();
 
 			return it;
