@@ -73,8 +73,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Pdf.Forms
 				{
 					NativeBase.ThrowLastError(true);
 				}
-				var __return = __ret ? date : null;
-				return __return == null ? (DateTimeOffset?)null : ((DateTimeOffset?)__return.ToManaged());
+				return __ret ? date.ToManaged() : null;
 			}
 		}
 	}
