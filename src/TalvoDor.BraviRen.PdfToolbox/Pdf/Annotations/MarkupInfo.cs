@@ -80,8 +80,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Pdf.Annotations
             var success = PtxPdfAnnots_MarkupInfo_GetCreationDate(Handle, buffer);
             if (!success)
                NativeBase.ThrowLastError(true);
-            var nativeValue = success ? buffer : null;
-            return nativeValue == null ? (Nullable<DateTimeOffset>)null : (Nullable<DateTimeOffset>)nativeValue.ToManaged();
+            return success ? buffer.ToManaged() : null;
          }
          set
          {
@@ -101,8 +100,7 @@ namespace TalvoDor.BraviRen.PdfToolbox.Pdf.Annotations
             var success = PtxPdfAnnots_MarkupInfo_GetModificationDate(Handle, buffer);
             if (!success)
                NativeBase.ThrowLastError(true);
-            var nativeValue = success ? buffer : null;
-            return nativeValue == null ? (Nullable<DateTimeOffset>)null : (Nullable<DateTimeOffset>)nativeValue.ToManaged();
+            return success ? buffer.ToManaged() : null;
          }
          set
          {
@@ -143,9 +141,9 @@ namespace TalvoDor.BraviRen.PdfToolbox.Pdf.Annotations
                NativeBase.ThrowLastError(true);
                return null;
             }
-            var local = new StringBuilder((int)length.ToUInt32());
-            PtxPdfAnnots_MarkupInfo_GetAuthorW(Handle, local, length);
-            return local.ToString();
+            var buffer = new StringBuilder((int)length.ToUInt32());
+            PtxPdfAnnots_MarkupInfo_GetAuthorW(Handle, buffer, length);
+            return buffer.ToString();
          }
          set
          {
@@ -167,9 +165,9 @@ namespace TalvoDor.BraviRen.PdfToolbox.Pdf.Annotations
                NativeBase.ThrowLastError(true);
                return null;
             }
-            var local = new StringBuilder((int)length.ToUInt32());
-            PtxPdfAnnots_MarkupInfo_GetSubjectW(Handle, local, length);
-            return local.ToString();
+            var buffer = new StringBuilder((int)length.ToUInt32());
+            PtxPdfAnnots_MarkupInfo_GetSubjectW(Handle, buffer, length);
+            return buffer.ToString();
          }
          set
          {
@@ -191,9 +189,9 @@ namespace TalvoDor.BraviRen.PdfToolbox.Pdf.Annotations
                NativeBase.ThrowLastError(true);
                return null;
             }
-            var local = new StringBuilder((int)length.ToUInt32());
-            PtxPdfAnnots_MarkupInfo_GetContentW(Handle, local, length);
-            return local.ToString();
+            var buffer = new StringBuilder((int)length.ToUInt32());
+            PtxPdfAnnots_MarkupInfo_GetContentW(Handle, buffer, length);
+            return buffer.ToString();
          }
          set
          {
