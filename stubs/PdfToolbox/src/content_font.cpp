@@ -194,8 +194,7 @@ void* newFont(const DocPtr& doc, std::string bytes, long index, bool embedded)
 	f->type0 = q.makeIndirectObject(QPDFObjectHandle::parse("<< /Type /Font /Subtype /Type0 /Encoding /Identity-H >>"));
 	f->type0.replaceKey("/BaseFont", QPDFObjectHandle::newName(name));
 	f->type0.replaceKey("/DescendantFonts", QPDFObjectHandle::newArray({f->cidFont}));
-	FontData* data = f.get();
-	return new FontObject(doc, data->type0, f);
+	return new FontObject(doc, f->type0, f);
 }
 
 FontData& fontOf(void* handle)
